@@ -4,7 +4,6 @@ namespace GDF
     using System.Windows.Forms;
     using Urho;
     using GDF.Forms;
-    using Urho.Actions;
     using System.Diagnostics;
 
     /// <summary>
@@ -171,7 +170,7 @@ namespace GDF
 
             public static void ShowConfigurationForm()
             {
-                Application.Run(new Configuration());
+                System.Windows.Forms.Application.Run(new Configuration());
             }
         }
 

@@ -1,4 +1,3 @@
-using Valtario_Main_3;
 using System;
 
 namespace GDF

@@ -311,12 +311,12 @@ namespace GDF
 
 
                 /////
-                byte messageInstanceId = reader.PopByte();
+                byte messageId = reader.PopByte();
                 Enums.NetworkMessageValueType valueType = (Enums.NetworkMessageValueType)reader.PopByte();
                 object value = reader.PopObject(valueType);
 
                 // route het bericht naar het Instance
-                networkInstances[masterInstanceId].AddMessage(fromNetworkId, messageInstanceId, value);
+                networkInstances[masterInstanceId].AddMessage(fromNetworkId, messageId, value);
 
                 return;
             }
@@ -331,12 +331,12 @@ namespace GDF
                 byte toNetworkId = reader.PopByte();
                 if (toNetworkId != LocalNetworkId) return;
 
-                byte messageInstanceId = reader.PopByte();
+                byte messageId = reader.PopByte();
                 Enums.NetworkMessageValueType valueType = (Enums.NetworkMessageValueType)reader.PopByte();
                 object value = reader.PopObject(valueType);
 
                 // route het bericht naar de RoomMultiplay
-                addMessage(fromNetworkId, messageInstanceId, value);
+                addMessage(fromNetworkId, messageId, value);
 
                 return;
             }

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using Urho;
-using Urho.Urho2D;
 
 namespace GDF
 {

@@ -20,7 +20,10 @@ namespace GDF_example_towerdefence
             Game.Settings.MaxFPS = 60;
 
             // The window is 1820 by 980, not fullscreen.
-            Game.Run(1820, 980, false, typeof(room_main), "startroom");
+            Game.Settings.ResolutionWidth = 1820;
+            Game.Settings.ResolutionHeight = 980;
+            Game.Settings.FullScreen = false;
+            Game.Run(typeof(room_main));
         }
     }
 }

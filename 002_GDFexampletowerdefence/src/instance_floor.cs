@@ -14,7 +14,7 @@ namespace GDF_example_towerdefence
         protected override void Start()
         {
             Model.SetBox();
-            Model.SetTexture("IMGP5487_seamless.jpg", Enums.Texture.EmissiveMap);
+            Model.SetTexture("IMGP5487_seamless.jpg");
             Model.Size = new Urho.Vector3(40, 0.1f, 40);
         }
         protected override void Step()

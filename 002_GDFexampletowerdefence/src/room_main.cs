@@ -31,7 +31,6 @@ namespace GDF_example_towerdefence
 
         int highscore;
         DataBase dataBase;
-        public room_main(string name) : base(name){}
 
         protected override void Start()
         {

@@ -9,7 +9,7 @@ namespace GDF_start
         /// <summary>
         /// The id is passed to the base unchanged; this class keeps no state of its own.
         /// </summary>
-        public instance_box(int id) : base(id)
+        public instance_box(uint id) : base(id)
         {
         }
 

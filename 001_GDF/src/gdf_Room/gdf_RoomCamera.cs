@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Urho;
 
-using static Urho.Constants;
 using static Urho.Key;
 using GDF;
 using Math_Implementation;

@@ -1,6 +1,5 @@
 using Urho;
 using GDF;
-using static Urho.Constants;
 
 namespace GDF.gdf_Room
 {
