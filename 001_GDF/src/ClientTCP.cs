@@ -122,10 +122,12 @@ namespace GDF
             {
                 lastMessageReceivedTime = DateTime.Now;
                 Console.WriteLine("Inkomende tcp client met id " + this.networkId);
-                receiveMessagesTask = new Task(receiveMessages);
+                // Both loops run as long as the connection; LongRunning gives each its own thread,
+                // so they do not starve the thread pool (and delay each other) on few cores.
+                receiveMessagesTask = new Task(receiveMessages, TaskCreationOptions.LongRunning);
                 receiveMessagesTask.Start();
 
-                sendMessagesTask = new Task(sendMessages);
+                sendMessagesTask = new Task(sendMessages, TaskCreationOptions.LongRunning);
                 sendMessagesTask.Start();
             }
         }
@@ -156,10 +158,10 @@ namespace GDF
                 {
                     lastMessageReceivedTime = DateTime.Now;                   
                     Console.WriteLine("Tcp client met id " + networkId + " gestart");
-                    receiveMessagesTask = new Task(receiveMessages);
+                    receiveMessagesTask = new Task(receiveMessages, TaskCreationOptions.LongRunning);
                     receiveMessagesTask.Start();
 
-                    sendMessagesTask = new Task(sendMessages);
+                    sendMessagesTask = new Task(sendMessages, TaskCreationOptions.LongRunning);
                     sendMessagesTask.Start();
 
                     connectionRefused = false;

@@ -115,9 +115,9 @@ namespace GDF
             if(!UIbarCreated)
                 return;
 
-            Game.CurrentRoom.GetButton2d(uiname_button).Destroy();
-            Game.CurrentRoom.GetText2d(uiname_name).Destroy();
-            Game.CurrentRoom.GetText2d(uiname_players).Destroy();
+            Game.CurrentRoom.Element2dDestroy(uiname_button);
+            Game.CurrentRoom.Element2dDestroy(uiname_name);
+            Game.CurrentRoom.Element2dDestroy(uiname_players);
         }
     }
 }

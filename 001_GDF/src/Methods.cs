@@ -239,7 +239,7 @@ namespace GDF
         public static float Flow(float from, float to, float steps, float minimalDifference = 0)
         {
             float delta = to - from;
-            if ((Math.Abs(delta) < minimalDifference) || steps <= 1 || delta == float.NaN)
+            if ((Math.Abs(delta) < minimalDifference) || steps <= 3 || delta == float.NaN)
             {
                 return to;
             }

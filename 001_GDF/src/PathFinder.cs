@@ -137,9 +137,8 @@ namespace GDF
                     if (i == 7) neighbour_2 = adding.ElementAt(0).Key;
                     else neighbour_2 = adding.ElementAt(i + 1).Key;
 
-                    // Only a missing node counts here; a node present but marked Blocked does not
-                    // remove the diagonals.
-                    if (!allNodes.ContainsKey(blocker)) // blocker is geblokkeerd
+                    // A missing node and a node marked Blocked by a partial rebuild both count.
+                    if (!allNodes.ContainsKey(blocker) || allNodes[blocker].Blocked) // blocker is geblokkeerd
                     {
                         if (allNodes.ContainsKey(neighbour_1) && Neighbours.ContainsKey(allNodes[neighbour_1]))
                             Neighbours.Remove(allNodes[neighbour_1]);
@@ -661,6 +660,13 @@ namespace GDF
                     {
                         node.Score = float.MaxValue;
                     }
+            }
+
+            // The loop above may have opened positions to avoid once; they stay closed.
+            foreach (Node node in nodes.Values)
+            {
+                if (avoidPositionsOnce != null && avoidPositionsOnce.Contains(node.Position))
+                    node.Score = 0;
             }
 
             // Reset after the loop above, since the start node is on its own path and just got the

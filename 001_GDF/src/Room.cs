@@ -488,10 +488,12 @@ namespace GDF
 
         public virtual Instance InstanceCreate(uint id, Vector3 position, Type type)
         {
-            // An existing instance with this id is destroyed without calling OnDestroy.
+            // An existing instance with this id is destroyed without calling OnDestroy and
+            // removed at once, so the new instance can take the id.
             if (InstanceExists(id))
             {
                 InstanceDestroy(GetInstance(id), false);
+                gdf_RemoveDestroyedInstances();
             }
             Instance instance = null;
             try
@@ -999,16 +1001,16 @@ namespace GDF
         /// <returns>A Dictionary with every instance it hit and the rayhit position.</returns>
         public Dictionary<Instance, Vector3> DetectRaycastIntersections(Vector3 position, Vector3 direction, Type type, Instance exclude = null, float maxDistance = 10000f, bool includeChildren = true)
         {
-            // Hits are grouped by the distance from the ray origin to each instance's Position,
-            // not to the hit point. SortedList keeps the groups in ascending order. Instances at
-            // exactly equal distance share one group, in the order found.
+            // Hits are grouped by the distance from the ray origin to each hit point. SortedList
+            // keeps the groups in ascending order. Instances at exactly equal distance share one
+            // group, in the order found.
             SortedList<float, List<KeyValuePair<Instance, Vector3>>> collisions = new SortedList<float, List<KeyValuePair<Instance, Vector3>>>();
             foreach (Instance instance in GetInstancesByType(type, includeChildren))
             {
                 if (instance == exclude) continue;
                 if(Methods.RaycastIntersectsInstance(position, direction, maxDistance, instance, out Vector3 intersection))
                 {
-                    float distance = Methods._3D_DistanceBetweenPoints(position, instance.Position);
+                    float distance = Methods._3D_DistanceBetweenPoints(position, intersection);
                     if (!collisions.ContainsKey(distance))
                     {
                         collisions[distance] = new List<KeyValuePair<Instance, Vector3>>();
@@ -1017,9 +1019,8 @@ namespace GDF
                 }
             }
             // Entries are added group by group in ascending distance.
-            // DetectNearestRaycastIntersection takes the first entry as the nearest. That is the
-            // instance whose Position is closest to the origin, which need not be the closest hit
-            // point.
+            // DetectNearestRaycastIntersection takes the first entry as the nearest, the instance
+            // with the closest hit point.
             Dictionary<Instance, Vector3> rayInstances = new Dictionary<Instance, Vector3>();
             foreach(List<KeyValuePair<Instance, Vector3>> instances in collisions.Values)
             {

@@ -206,6 +206,7 @@ namespace GDF
                             {
                                 byte[] message = networkInstance.CreateSyncMessage(GDF.Enums.NetworkMessageType.Update);
                                 gdf_BroadcastMessage(message);
+                                networkInstance.gdf_SendMasterToSlaveUpdateMessageAfterInterval = false;
                             }
                         }
                         

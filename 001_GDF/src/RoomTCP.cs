@@ -241,27 +241,29 @@ namespace GDF
 
 
         /// <summary>
-        /// Runs on its own task until tcpListener is set to null when networking closes. Pending()
-        /// is polled so the loop never blocks inside AcceptTcpClient and can see that change; any
-        /// exception is swallowed and the loop keeps going.
+        /// Runs on its own task until tcpListener no longer holds the listener it started with (null
+        /// when networking closes, or a new host's listener). Pending() is polled so the loop never
+        /// blocks inside AcceptTcpClient and can see that change; any exception is swallowed and
+        /// the loop keeps going.
         /// </summary>
         private void acceptTcpClients()
         {            
-            while (RoomTCP.tcpListener != null)
+            TcpListener listener = RoomTCP.tcpListener;
+            while (RoomTCP.tcpListener == listener)
             {                
                 try {
-                    if (RoomTCP.tcpListener == null)
+                    if (RoomTCP.tcpListener != listener)
                         return;
 
                     if (!RoomTCP.AcceptNewClients)
                         Thread.Sleep(50);
 
-                    if (!RoomTCP.tcpListener.Pending())
+                    if (!listener.Pending())
                     {
                         System.Threading.Thread.Sleep(10);
                         continue;
                     }
-                    TcpClient tcpClient = RoomTCP.tcpListener.AcceptTcpClient();
+                    TcpClient tcpClient = listener.AcceptTcpClient();
                     // Every accepted connection takes the next id, refused ones included, so ids
                     // start at 100 and can skip values. The counter is a byte and wraps after 255.
                     ClientTCP client = new ClientTCP(clientCounter++, tcpClient);
@@ -327,7 +329,7 @@ namespace GDF
 
 
             tcpListener.Start();
-            acceptTcpClientsTask = new Task(acceptTcpClients);
+            acceptTcpClientsTask = new Task(acceptTcpClients, TaskCreationOptions.LongRunning);
             acceptTcpClientsTask.Start();
 
             // The host also joins its own server as a regular client through localhost, which is
@@ -389,8 +391,15 @@ namespace GDF
 
         public override void RoomMultiplay_CloseNetworking()
         {
-            // The goodbye message goes out first, while the connections are still open.
+            // The goodbye message goes out first, while the connections are still open; it is only
+            // queued, so the short pause gives it time to go out before the sockets are closed.
             gdf_sendGoodByeMessage();
+            Thread.Sleep(100);
+
+            // The lobby entry is removed while still connected, since RemoveLobbyServer returns
+            // false when not connected.
+            if (IsServer)
+                RemoveLobbyServer();
 
             //alleen wanneer het spel op een host draait
             if (IsServer)
@@ -416,14 +425,9 @@ namespace GDF
                     tcpListener.Stop();
                     tcpListener = null;
                 }
+                // IsServer turns false, so this room can join another host afterwards.
+                acceptTcpClientsTask = null;
             }
-            
-            
-            
-            // This runs after the local connection has been closed. Because RemoveLobbyServer
-            // returns false when not connected, the lobby entry is only removed here if Connected
-            // still reports true.
-            RemoveLobbyServer();
         }
 
         static string lobbyServerName = null;
@@ -463,7 +467,7 @@ namespace GDF
             Console.WriteLine(responseData);
 
 
-            refreshLobbyServerTask = new Task(refreshLobbyServer);
+            refreshLobbyServerTask = new Task(refreshLobbyServer, TaskCreationOptions.LongRunning);
             refreshLobbyServerTask.Start();
 
 

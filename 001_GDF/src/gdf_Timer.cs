@@ -47,7 +47,10 @@ namespace GDF
                         Enabled = false;
                     }
                 }
-                framesElapsed++;
+                else
+                {
+                    framesElapsed++;
+                }
             }
         }
 

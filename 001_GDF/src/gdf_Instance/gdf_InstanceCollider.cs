@@ -56,8 +56,9 @@ namespace GDF.gdf_Instance
 
         public void Delete()
         {
-            // Only resets the shape; an existing preview stays until resetShape runs again.
+            // Resets the shape and takes an existing preview away with it.
             shape = Enums.Shapes.NoShape;
+            resetShape();
         }
 
 

@@ -1,0 +1,591 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using GDF;
+using Urho;
+using Xunit;
+
+namespace GDF.Tests
+{
+    /// <summary>
+    /// J16 online highscores through the web stand-in; J19 RoomTCP and the lobby; J20 RoomUDP. The
+    /// other player is the test itself, speaking the protocol on loopback (TCP) or from 10.77.0.2
+    /// (UDP) with NetworkMessageBuilder and NetworkMessageReader.
+    /// </summary>
+    public class NetworkTests
+    {
+        static readonly List<string> log = new List<string>();
+
+        public class TcpRoom : RoomTCP
+        {
+            protected override void Start() { Hook(this); }
+            protected override void Step() { }
+            protected override void OnMessageReceived(byte fromNetworkId, byte messageId, object value) { Note("room " + fromNetworkId + " " + messageId + " " + value); }
+        }
+
+        public class UdpRoom : RoomUDP
+        {
+            protected override void Start() { Hook(this); }
+            protected override void Step() { }
+            protected override void OnMessageReceived(byte fromNetworkId, byte messageId, object value) { Note("room " + fromNetworkId + " " + messageId + " " + value); }
+        }
+
+        /// <summary>Hp at creation, Pace continually, Label and Armed by update, Kind at destruction.</summary>
+        public class NetUnit : InstanceMultiplay
+        {
+            public int Hp = 7;
+            public float Pace = 3.5f;
+            public string Label = "";
+            public bool Armed;
+            public Type Kind;
+
+            public NetUnit(uint id) : base(id) { }
+            public override Enums.NetworkSynchronisationMode SynchonisationMode => Enums.NetworkSynchronisationMode.SendContinually;
+            public override List<string> SynchronizedFields_creation => new List<string> { "Hp" };
+            public override List<string> SynchronizedFields_continually => new List<string> { "Pace" };
+            public override List<string> SynchronizedFields_update => new List<string> { "Label", "Armed" };
+            public override List<string> SynchronizedFields_destruction => new List<string> { "Kind" };
+
+            public override void NetworkValuesReceived(Enums.NetworkMessageType messageType, Instance buffer)
+            {
+                NetUnit b = (NetUnit)buffer;
+                Hp = b.Hp; Pace = b.Pace; Label = b.Label; Armed = b.Armed; Kind = b.Kind;
+                Note(messageType + " " + Id + " " + Hp + " " + Pace.ToString(CultureInfo.InvariantCulture) + " " + Label + " " + Armed + " " + Kind?.Name);
+            }
+
+            protected override void OnMessageReceived(byte fromNetworkId, byte messageId, object value) { Note("unit " + Id + " " + fromNetworkId + " " + messageId + " " + value); }
+            protected override void Start() { }
+            protected override void Step_Master() { }
+            protected override void Step_Slave() { }
+        }
+
+        static void Note(string line) { lock (log) { log.Add(line); } }
+        static void Joined(ClientMultiplay client) { Note("joined " + client.NetworkId); }
+        static void Left(ClientMultiplay client) { Note("left " + client.NetworkId); }
+        static void Added(Instance instance) { Note("added " + instance.Id); }
+        static void Removed(Instance instance) { Note("destroyed " + instance.Id); }
+
+        static void Hook(RoomMultiplay room)
+        {
+            lock (log) { log.Clear(); }
+            room.OnNetworkClientConnected += Joined;
+            room.OnNetworkClientLeft += Left;
+            room.OnNetworkInstanceAdded += Added;
+            room.OnNetworkInstanceDestroyed += Removed;
+        }
+
+        /// <summary>Steps frames until a log line starts with expected (4 s at most).</summary>
+        static void Pump(string expected)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 4000)
+            {
+                lock (log)
+                {
+                    foreach (string line in log)
+                    {
+                        if (line.StartsWith(expected)) return;
+                    }
+                }
+                Harness.Step();
+                Thread.Sleep(5);
+            }
+            lock (log) { Assert.Fail("'" + expected + "' niet gezien in: " + string.Join(" | ", log)); }
+        }
+
+        /// <summary>A message made of the parts in order (bytes, uints, ints, floats, strings, bools).</summary>
+        static byte[] Build(params object[] parts)
+        {
+            NetworkMessageBuilder builder = new NetworkMessageBuilder();
+            foreach (object part in parts)
+            {
+                builder.AddObject(part);
+            }
+            return builder.CreateMessage();
+        }
+
+        static byte TypeId(Type type) { return Game.CurrentRoomMultiplay.GetAssemblyTypeId(type); }
+
+        static void Send(object peer, byte[] message)
+        {
+            if (peer is TcpClient) ((TcpClient)peer).GetStream().Write(message, 0, message.Length);
+            else ((UdpClient)peer).Send(message, message.Length, new IPEndPoint(IPAddress.Parse("10.77.0.1"), Game.Settings.UDP.Port));
+        }
+
+        /// <summary>
+        /// The peer's next message whose second byte is kind (0: any kind), stepping the room's
+        /// frames while nothing has arrived (4 s at most). TCP messages end in eight bytes 42.
+        /// </summary>
+        static byte[] Next(object peer, byte kind)
+        {
+            TcpClient tcp = peer as TcpClient;
+            if (tcp != null) tcp.GetStream().ReadTimeout = 3000;
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 4000)
+            {
+                if (tcp != null ? !tcp.GetStream().DataAvailable : ((UdpClient)peer).Available == 0)
+                {
+                    Harness.Step();
+                    Thread.Sleep(5);
+                    continue;
+                }
+                List<byte> message = new List<byte>();
+                if (tcp == null)
+                {
+                    IPEndPoint from = null;
+                    message.AddRange(((UdpClient)peer).Receive(ref from));
+                }
+                for (int run = 0; tcp != null && run < 8;)
+                {
+                    int b = tcp.GetStream().ReadByte();
+                    message.Add((byte)b);
+                    run = b == 42 ? run + 1 : 0;
+                }
+                if (kind == 0 || message[1] == kind) return message.ToArray();
+            }
+            Assert.Fail("geen bericht van soort " + kind);
+            return null;
+        }
+
+        /// <summary>Reads a sync message up to its fields: sender, kind, assembly type, instance id.</summary>
+        static NetworkMessageReader Header(byte[] message, byte from, Enums.NetworkMessageType kind, uint id)
+        {
+            NetworkMessageReader reader = new NetworkMessageReader(message);
+            Assert.Equal(from, reader.PopByte());
+            Assert.Equal((byte)kind, reader.PopByte());
+            Assert.Equal(TypeId(typeof(NetUnit)), reader.PopByte());
+            Assert.Equal(id, reader.PopUint());
+            return reader;
+        }
+
+        /// <summary>A host on port with the test joined as player 101 (its id message checked).</summary>
+        static TcpRoom Host(int port, out TcpClient peer)
+        {
+            TcpRoom room = Harness.Start<TcpRoom>();
+            Assert.True(room.InitNetworking_host(port));
+            peer = new TcpClient("127.0.0.1", port);
+            Assert.Equal(Build((byte)100, (byte)30, (byte)101), Next(peer, 30));
+            Pump("joined 101");
+            return room;
+        }
+
+        /// <summary>J16 as a game uses it: scores stored online come back ordered and limited.</summary>
+        [Fact]
+        public void OnlineHighscoresComeBackOrderedAndLimited()
+        {
+            string game = "t5-" + Guid.NewGuid().ToString("N");
+            Assert.True(Methods.HighscoreOnline_InsertNew(game, "1", 50, 30, "Ann"));
+            Assert.True(Methods.HighscoreOnline_InsertNew(game, "1", 80, 20, "Bob"));
+            Assert.True(Methods.HighscoreOnline_InsertNew(game, "1", 80, 10, "O'Neil"));
+            Assert.True(Methods.HighscoreOnline_InsertNew(game, "2", 99, 5, "Cy"));
+
+            List<Highscore> top = Methods.HighscoreOnline_GetRecords(game, "1", 2);
+            Assert.Equal(2, top.Count);
+            Assert.Equal("O'Neil", top[0].Spelernaam);
+            Assert.Equal(10, top[0].Tijdsduur);
+            Assert.Equal("Bob", top[1].Spelernaam);
+
+            List<Highscore> all = Methods.HighscoreOnline_GetRecords(game);
+            Assert.Equal(3, all.Count);
+            Assert.Equal("Ann", all[2].Spelernaam);
+            Assert.Equal(50, all[2].Score);
+            Assert.Equal(game, all[2].Spelnaam);
+            Assert.Equal("1", all[2].Level);
+            Assert.True(Math.Abs((DateTime.Now - all[2].Invoerdatum).TotalHours) < 1);
+            Assert.Equal("Cy", Methods.HighscoreOnline_GetRecords(game, "2")[0].Spelernaam);
+        }
+
+        /// <summary>J19 as a game uses it: a host starts, a player joins, and each one's instance appears on the other.</summary>
+        [Fact]
+        public void TcpPlayersSeeEachOthersInstances()
+        {
+            TcpRoom room = Host(47651, out TcpClient peer);
+            try
+            {
+                Assert.Equal(100, room.LocalNetworkId);
+                Assert.True(room.IsServer);
+                NetUnit unit = (NetUnit)room.InstanceCreate(new Vector3(4, 0, 0), typeof(NetUnit));
+                Assert.True(unit.IsMaster);
+                NetworkMessageReader made = Header(Next(peer, 10), 100, Enums.NetworkMessageType.Creation, unit.Id);
+                Assert.Equal(4f, made.PopFloat());
+                made.SkipBytes(8);
+                Assert.Equal(7, made.PopInt());
+                Assert.Equal(3.5f, made.PopFloat());
+
+                Send(peer, Build((byte)101, (byte)10, TypeId(typeof(NetUnit)), 1010000000u, 1f, 2f, 3f, 9, 0.5f));
+                Pump("Creation 1010000000 9 0.5");
+                Pump("added 1010000000");
+                NetUnit slave = (NetUnit)room.GetInstance(1010000000);
+                Assert.False(slave.IsMaster);
+                Assert.Equal(101, slave.OwnerNetworkId);
+                Assert.Equal(new Vector3(1, 2, 3), slave.Position);
+            }
+            finally
+            {
+                peer.Close();
+                room.CloseNetworking();
+            }
+        }
+
+        /// <summary>
+        /// J19: a joining player's request is answered; continual, update (at once and after the
+        /// interval, once) and destruction sync run both ways.
+        /// </summary>
+        [Fact]
+        public void TcpSyncMessagesRunBothWays()
+        {
+            TcpRoom room = Host(47652, out TcpClient peer);
+            try
+            {
+                NetUnit unit = (NetUnit)room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
+                Next(peer, 10);
+                Send(peer, Build((byte)101, (byte)23));
+                Assert.Equal(Build((byte)100, (byte)24, (byte)101, 0u), Next(peer, 24));
+                Header(Next(peer, 10), 100, Enums.NetworkMessageType.Creation, unit.Id);
+                Assert.Equal(3.5f, Header(Next(peer, 9), 100, Enums.NetworkMessageType.Continually, unit.Id).PopFloat());
+
+                unit.Label = "nu";
+                unit.Armed = true;
+                unit.SendUpdate();
+                NetworkMessageReader update = Header(Next(peer, 13), 100, Enums.NetworkMessageType.Update, unit.Id);
+                Assert.Equal("nu", update.PopString().TrimEnd());
+                Assert.True(update.PopBool());
+                unit.Label = "later";
+                unit.SendUpdate(Enums.NetworkMessageTime.AfterInterval);
+                Assert.Equal("later", Header(Next(peer, 13), 100, Enums.NetworkMessageType.Update, unit.Id).PopString().TrimEnd());
+                for (int continual = 0; continual < 2;)
+                {
+                    byte[] message = Next(peer, 0);
+                    Assert.NotEqual(13, message[1]);
+                    if (message[1] == 9) continual++;
+                }
+                unit.Kind = typeof(TcpRoom);
+                unit.Destroy();
+                NetworkMessageReader end = Header(Next(peer, 11), 100, Enums.NetworkMessageType.Destruction, unit.Id);
+                end.PopFloat();
+                Assert.Equal(TypeId(typeof(TcpRoom)), end.PopByte());
+
+                byte type = TypeId(typeof(NetUnit));
+                Send(peer, Build((byte)101, (byte)10, type, 1010000000u, 1f, 2f, 3f, 9, 0.5f));
+                Send(peer, Build((byte)101, (byte)9, type, 1010000000u, 4.5f));
+                Pump("Continually 1010000000 9 4.5");
+                Send(peer, Build((byte)101, (byte)13, type, 1010000000u, "abc", true));
+                Pump("Update 1010000000 9 4.5 abc True");
+                Send(peer, Build((byte)101, (byte)11, type, 1010000000u, 5.5f, TypeId(typeof(NetUnit))));
+                Pump("Destruction 1010000000 9 5.5 abc True NetUnit");
+                Pump("destroyed 1010000000");
+                Assert.False(room.InstanceExists(1010000000u));
+            }
+            finally
+            {
+                peer.Close();
+                room.CloseNetworking();
+            }
+        }
+
+        /// <summary>J19: messages to a room and to a master, both ways; unsupported values throw.</summary>
+        [Fact]
+        public void TcpMessagesReachRoomsAndMasters()
+        {
+            TcpRoom room = Host(47653, out TcpClient peer);
+            try
+            {
+                Send(peer, Build((byte)101, (byte)21, (byte)100, (byte)7, (byte)Enums.NetworkMessageValueType.Int32, 42));
+                Pump("room 101 7 42");
+                room.SendMessageToRoom(101, 8, "hoi");
+                Assert.Equal(Build((byte)100, (byte)21, (byte)101, (byte)8, (byte)Enums.NetworkMessageValueType.String, "hoi"), Next(peer, 21));
+                room.SendMessageToRoom(9, 2.5f);
+                Assert.Equal(Build((byte)100, (byte)21, (byte)101, (byte)9, (byte)Enums.NetworkMessageValueType.Single, 2.5f), Next(peer, 21));
+                room.SendMessageToRoom(100, 10, true);
+                Pump("room 100 10 True");
+                string error = "";
+                try { room.SendMessageToRoom(101, 1, 2.0); }
+                catch (Exception ex) { error = ex.Message; }
+                Assert.Contains("Double wordt niet ondersteund", error);
+
+                NetUnit unit = (NetUnit)room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
+                Send(peer, Build((byte)101, (byte)20, (byte)100, unit.Id, (byte)5, (byte)Enums.NetworkMessageValueType.Byte, (byte)77));
+                Pump("unit " + unit.Id + " 101 5 77");
+
+                Send(peer, Build((byte)101, (byte)10, TypeId(typeof(NetUnit)), 1010000000u, 1f, 2f, 3f, 9, 0.5f));
+                Pump("added 1010000000");
+                ((NetUnit)room.GetInstance(1010000000)).SendMessageToMaster(6, (short)3);
+                Assert.Equal(Build((byte)100, (byte)20, (byte)101, 1010000000u, (byte)6, (byte)Enums.NetworkMessageValueType.Int16, (short)3), Next(peer, 20));
+            }
+            finally
+            {
+                peer.Close();
+                room.CloseNetworking();
+            }
+        }
+
+        /// <summary>
+        /// J19: a full host and a closed host refuse (ids still counted); a dropped player is
+        /// reported to the others, a player saying goodbye is reported too.
+        /// </summary>
+        [Fact]
+        public void TcpHostRefusesWhenFullOrClosedAndReportsLeavers()
+        {
+            TcpRoom room = Host(47654, out TcpClient peer);
+            TcpClient other = null;
+            try
+            {
+                room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
+                room.MaxClients = 2;
+                using (TcpClient refused = new TcpClient("127.0.0.1", 47654))
+                {
+                    Assert.Equal(Build((byte)100, (byte)32), Next(refused, 32));
+                    Assert.Equal(-1, refused.GetStream().ReadByte());
+                }
+                room.MaxClients = 8;
+                RoomTCP.AcceptNewClients = false;
+                using (TcpClient refused = new TcpClient("127.0.0.1", 47654))
+                {
+                    Assert.Equal(Build((byte)100, (byte)32), Next(refused, 32));
+                }
+                RoomTCP.AcceptNewClients = true;
+                other = new TcpClient("127.0.0.1", 47654);
+                Assert.Equal(Build((byte)100, (byte)30, (byte)104), Next(other, 30));
+                Pump("joined 104");
+                Assert.Equal(3, room.GetActiveNetworkClients.Count);
+
+                other.Close();
+                Pump("left 104");
+                Assert.Equal(Build((byte)104, (byte)22), Next(peer, 22));
+                Send(peer, Build((byte)101, (byte)22));
+                Pump("left 101");
+                Assert.Single(room.GetActiveNetworkClients);
+            }
+            finally
+            {
+                RoomTCP.AcceptNewClients = true;
+                other?.Close();
+                peer.Close();
+                room.CloseNetworking();
+            }
+        }
+
+        /// <summary>
+        /// J19: the host registers in the lobby, its refreshed entry is read back and shown as a UI
+        /// bar that can be clicked, removed and shown again; closing the host leaves the lobby, and
+        /// it can host and register again.
+        /// </summary>
+        [Fact]
+        public void TcpHostRegistersRefreshesAndLeavesLobby()
+        {
+            string key = "t5-" + Guid.NewGuid().ToString("N");
+            TcpRoom room = Host(47655, out TcpClient peer);
+            try
+            {
+                Assert.True(room.RegisterToLobbyServer(key, "Testhost"));
+                LobbyServer entry = null;
+                Stopwatch watch = Stopwatch.StartNew();
+                while (entry == null && watch.ElapsedMilliseconds < 4000)
+                {
+                    List<LobbyServer> servers = room.GetLobbyServersDirect(key);
+                    if (servers.Count == 1 && servers[0].MaxPlayers == 8) entry = servers[0];
+                    Thread.Sleep(50);
+                }
+                Assert.NotNull(entry);
+                Assert.Equal("127.0.0.1", entry.IpAddress);
+                Assert.Equal(47655, entry.Port);
+                Assert.Equal("Testhost", entry.Name);
+                Assert.Equal(2, entry.PlayerAmount);
+                Assert.Equal(Enums.LobbyServerStatus.Open, entry.Status);
+                Assert.Single(room.LobbyServers);
+
+                entry.CreateUIbar(2, 3, 12, Color.Black, Color.White);
+                Text2d players = room.GetText2d("12700147655_players");
+                Assert.Equal("2 / 8", ((Text)typeof(Text2d).GetField("text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(players)).Value);
+                Harness.MoveCursor(5, 3.5f);
+                Harness.Input.SetMouseButtonDown(MouseButton.Left, true);
+                Harness.Step();
+                Assert.True(entry.UIbarClicked);
+                Harness.Input.SetMouseButtonDown(MouseButton.Left, false);
+                entry.DeleteUIbar();
+                Assert.False(entry.UIbarCreated);
+                entry.CreateUIbar(2, 3, 12, Color.Black, Color.White);
+                Assert.True(entry.UIbarCreated);
+                Assert.False(room.GetButton2d("12700147655_button").IsDeleted);
+
+                room.CloseNetworking();
+                Assert.Empty(room.GetLobbyServersDirect(key));
+                Assert.True(room.InitNetworking_host(47659));
+                Assert.True(room.RegisterToLobbyServer(key, "Opnieuw"));
+            }
+            finally
+            {
+                peer.Close();
+                room.CloseNetworking();
+            }
+        }
+
+        static TcpListener lobbyHost;
+        static TcpClient served;
+
+        /// <summary>The test's host side: accepts one player and sends it the given message.</summary>
+        static void Serve(object message)
+        {
+            served = lobbyHost.AcceptTcpClient();
+            Send(served, (byte[])message);
+        }
+
+        /// <summary>
+        /// J19: after hosting once, a player reads the lobby and joins an entry: refused first, then
+        /// given id 105; it asks for the instances, and instances cross both ways.
+        /// </summary>
+        [Fact]
+        public void TcpPlayerJoinsFromLobby()
+        {
+            string key = "t5-" + Guid.NewGuid().ToString("N");
+            lobbyHost = new TcpListener(IPAddress.Loopback, 47656);
+            lobbyHost.Start();
+            TcpRoom room = Harness.Start<TcpRoom>();
+            try
+            {
+                Methods.WebResponse("http://lobby.example/gdf/tcpLobby/addServer.php?Poort=" + Methods.Base64Encode("47656") + "&Naam=" + Methods.Base64Encode("Peerhost") + "&SpelSleutel=" + Methods.Base64Encode(key));
+                room.InitNetworking_host(47657);
+                room.CloseNetworking();
+                lock (log) { log.Clear(); }
+                LobbyServer entry = Assert.Single(room.GetLobbyServersDirect(key));
+                Assert.Equal("Peerhost", entry.Name);
+
+                Thread host = new Thread(Serve);
+                host.Start(Build((byte)100, (byte)32));
+                Assert.False(room.InitNetworking_join(entry));
+                Assert.True(room.ConnectionRefused);
+                host.Join();
+                served.Close();
+
+                host = new Thread(Serve);
+                host.Start(Build((byte)100, (byte)30, (byte)105));
+                Assert.True(room.InitNetworking_join(entry));
+                host.Join();
+                Assert.Equal(105, room.LocalNetworkId);
+                Assert.False(room.IsServer);
+                Assert.Equal(Build((byte)105, (byte)23), Next(served, 23));
+
+                Send(served, Build((byte)100, (byte)10, TypeId(typeof(NetUnit)), 1000000005u, 1f, 2f, 3f, 9, 0.5f));
+                Pump("added 1000000005");
+                Pump("joined 100");
+                NetUnit unit = (NetUnit)room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
+                Assert.Equal(1050000000u, unit.Id);
+                Header(Next(served, 10), 105, Enums.NetworkMessageType.Creation, unit.Id);
+                room.CloseNetworking();
+                Assert.Equal(Build((byte)105, (byte)22), Next(served, 22));
+            }
+            finally
+            {
+                served?.Close();
+                lobbyHost.Stop();
+                room.CloseNetworking();
+            }
+        }
+
+        /// <summary>J20: Auto derives the network settings from the Ethernet interfaces of gdfnet.</summary>
+        [Fact]
+        public void UdpSettingsComeFromEthernet()
+        {
+            string network = Game.Settings.UDP.HostNetwork, broadcast = Game.Settings.UDP.BroadcastAddress;
+            try
+            {
+                Game.Settings.UDP.Auto();
+                Assert.Equal("10.77.0", Game.Settings.UDP.HostNetwork);
+                Assert.Equal("10.77.0.255", Game.Settings.UDP.BroadcastAddress);
+            }
+            finally
+            {
+                Game.Settings.UDP.HostNetwork = network;
+                Game.Settings.UDP.BroadcastAddress = broadcast;
+            }
+        }
+
+        static string[] udpSettings;
+
+        /// <summary>A RoomUDP on 10.77.0.1 with the test as player 2 on 10.77.0.2; checks the room's request.</summary>
+        static UdpRoom StartUdp(out UdpClient peer)
+        {
+            udpSettings = new[] { Game.Settings.UDP.HostNetwork, Game.Settings.UDP.BroadcastAddress, Game.Settings.UDP.Port.ToString() };
+            Game.Settings.UDP.HostNetwork = "10.77.0.1";
+            Game.Settings.UDP.BroadcastAddress = "10.77.0.2";
+            Game.Settings.UDP.Port = 47658;
+            peer = new UdpClient(new IPEndPoint(IPAddress.Parse("10.77.0.2"), 47658));
+            UdpRoom room = Harness.Start<UdpRoom>();
+            Assert.Equal(1, room.LocalNetworkId);
+            Assert.Equal(Build((byte)1, (byte)23), Next(peer, 23));
+            return room;
+        }
+
+        /// <summary>Closes the room (unless closed) and the peer and puts the UDP settings back.</summary>
+        static void StopUdp(UdpRoom room, UdpClient peer)
+        {
+            room?.CloseNetworking();
+            peer.Close();
+            Game.Settings.UDP.HostNetwork = udpSettings[0];
+            Game.Settings.UDP.BroadcastAddress = udpSettings[1];
+            Game.Settings.UDP.Port = int.Parse(udpSettings[2]);
+        }
+
+        /// <summary>J20 as a game uses it: the room answers a request, and instances cross both ways by UDP.</summary>
+        [Fact]
+        public void UdpPeersSeeEachOthersInstances()
+        {
+            UdpRoom room = StartUdp(out UdpClient peer);
+            try
+            {
+                NetUnit unit = (NetUnit)room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
+                Assert.Equal(1u, unit.Id / 10000000);
+                Header(Next(peer, 10), 1, Enums.NetworkMessageType.Creation, unit.Id);
+                Send(peer, Build((byte)2, (byte)23));
+                Header(Next(peer, 10), 1, Enums.NetworkMessageType.Creation, unit.Id);
+                Pump("joined 2");
+
+                Send(peer, Build((byte)2, (byte)10, TypeId(typeof(NetUnit)), 20000000u, 1f, 2f, 3f, 9, 0.5f));
+                Pump("Creation 20000000 9 0.5");
+                Assert.False(((NetUnit)room.GetInstance(20000000)).IsMaster);
+            }
+            finally
+            {
+                StopUdp(room, peer);
+            }
+        }
+
+        /// <summary>J20: sync messages and messages by UDP reach the other side; closing says goodbye.</summary>
+        [Fact]
+        public void UdpSyncAndMessagesReachTheOtherSide()
+        {
+            UdpRoom room = StartUdp(out UdpClient peer);
+            try
+            {
+                NetUnit unit = (NetUnit)room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
+                unit.Pace = 6.5f;
+                Assert.Equal(6.5f, Header(Next(peer, 9), 1, Enums.NetworkMessageType.Continually, unit.Id).PopFloat());
+
+                byte type = TypeId(typeof(NetUnit));
+                Send(peer, Build((byte)2, (byte)10, type, 20000000u, 1f, 2f, 3f, 9, 0.5f));
+                Send(peer, Build((byte)2, (byte)9, type, 20000000u, 4.5f));
+                Pump("Continually 20000000 9 4.5");
+                Send(peer, Build((byte)2, (byte)11, type, 20000000u, 4.5f, type));
+                Pump("destroyed 20000000");
+
+                Send(peer, Build((byte)2, (byte)21, (byte)1, (byte)7, (byte)Enums.NetworkMessageValueType.Int32, 42));
+                Pump("room 2 7 42");
+                Send(peer, Build((byte)2, (byte)20, (byte)1, unit.Id, (byte)5, (byte)Enums.NetworkMessageValueType.Byte, (byte)77));
+                Pump("unit " + unit.Id + " 2 5 77");
+
+                room.CloseNetworking();
+                room = null;
+                Assert.Equal(Build((byte)1, (byte)22), Next(peer, 22));
+            }
+            finally
+            {
+                StopUdp(room, peer);
+            }
+        }
+    }
+}

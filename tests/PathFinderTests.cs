@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Reflection;
+using System.Threading;
+using GDF;
+using GDF_start;
+using Urho;
+using Xunit;
+
+namespace GDF.Tests
+{
+    /// <summary>
+    /// J15: the PathFinder over a 11 by 11 grid (-5..5, spacing 1) in the start template's room,
+    /// whose instance_block stands at (0, 0.5, 0) and blocks cell (0, 0).
+    /// </summary>
+    public class PathFinderTests
+    {
+        static PathFinder NewFinder()
+        {
+            Harness.Start<room_main>();
+            return new PathFinder(new Vector2(-5, -5), new Vector2(6, 6), Vector2.Zero, 0, 1, 1) { TimeoutMs = 300 };
+        }
+
+        /// <summary>Waits (5 s at most) for route id, or with id -1 for the map and its rebuilds.</summary>
+        static void Wait(PathFinder finder, int id)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            while (watch.ElapsedMilliseconds < 5000)
+            {
+                if (id >= 0 ? finder.GetRouteStatus(id) != Enums.PathFinderStatus.Busy : finder.MapCreated && !finder.MapCreationInProgress)
+                {
+                    return;
+                }
+                Thread.Sleep(5);
+            }
+            Assert.Fail("PathFinder werd niet op tijd klaar");
+        }
+
+        /// <summary>The grid cells that have a node in the map (free cells).</summary>
+        static ICollection<Vector2> Cells(PathFinder finder)
+        {
+            object nodes = typeof(PathFinder).GetField("nodes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(finder);
+            return (ICollection<Vector2>)nodes.GetType().GetProperty("Keys").GetValue(nodes);
+        }
+
+        /// <summary>
+        /// A route runs from start to destination in single grid steps and neither enters a blocked
+        /// cell nor cuts across its corner.
+        /// </summary>
+        static void AssertRoute(List<Vector2> route, Vector2 start, Vector2 destination, params Vector2[] blocked)
+        {
+            Assert.NotNull(route);
+            Assert.Equal(start, route[0]);
+            Assert.Equal(destination, route[route.Count - 1]);
+            for (int i = 1; i < route.Count; i++)
+            {
+                Vector2 a = route[i - 1], b = route[i];
+                Assert.True(Math.Abs(b.X - a.X) <= 1 && Math.Abs(b.Y - a.Y) <= 1, "sprong in de route bij " + b);
+                Assert.True(Array.IndexOf(blocked, new Vector2(a.X, b.Y)) < 0 && Array.IndexOf(blocked, new Vector2(b.X, a.Y)) < 0, "hoek afgesneden bij " + b);
+            }
+            foreach (Vector2 cell in blocked)
+            {
+                Assert.DoesNotContain(cell, route);
+            }
+        }
+
+        /// <summary>J15 as a game uses it: map and route in the background, around an avoided type.</summary>
+        [Fact]
+        public void RouteInBackgroundGoesAroundAvoidedType()
+        {
+            PathFinder finder = NewFinder();
+            try
+            {
+                finder.Avoid.SetTypes(new List<Type> { typeof(instance_block) });
+                finder.CreateMapAsync();
+                Assert.True(finder.MapCreationInProgress);
+                Wait(finder, -1);
+
+                int id = finder.CreateRouteAsync(new Vector2(-3, 0), new Vector2(3, 0));
+                Wait(finder, id);
+                Assert.Equal(Enums.PathFinderStatus.Completed, finder.GetRouteStatus(id));
+                AssertRoute(finder.GetCreatedRoute(id), new Vector2(-3, 0), new Vector2(3, 0), Vector2.Zero);
+            }
+            finally
+            {
+                finder.Destroy();
+            }
+        }
+
+        /// <summary>
+        /// Each avoid rule leaves its cells out of the map: types (with exception types and
+        /// instances), single instances, exact points and circles (strictly inside).
+        /// </summary>
+        [Fact]
+        public void MapLeavesOutAvoidedCells()
+        {
+            PathFinder finder = NewFinder();
+            try
+            {
+                Room room = Harness.Room;
+                Instance boxA = room.InstanceCreate(3, 0.5f, 3, typeof(instance_box));
+                Instance boxB = room.InstanceCreate(-3, 0.5f, 3, typeof(instance_box));
+                Instance high = room.InstanceCreate(3, 5f, -3, typeof(instance_box));
+                finder.Avoid.SetTypes(new List<Type> { typeof(Instance) });
+                finder.Avoid.SetExceptionTypes(new List<Type> { typeof(instance_box) });
+                finder.Avoid.SetPositions(new List<Vector2> { new Vector2(4, -4), new Vector2(4.5f, 4.5f) });
+                finder.Avoid.SetAreas(new Dictionary<Vector2, float> { { new Vector2(-3, -3), 1.5f } });
+                finder.CreateMap();
+                ICollection<Vector2> cells = Cells(finder);
+                Assert.True(finder.MapExists);
+                Assert.DoesNotContain(Vector2.Zero, cells);          // the block, type Instance
+                Assert.Contains(new Vector2(3, 3), cells);            // instance_box is an exception type
+                Assert.DoesNotContain(new Vector2(4, -4), cells);     // avoided point
+                foreach (Vector2 cell in new[] { new Vector2(-3, -3), new Vector2(-2, -3), new Vector2(-3, -4), new Vector2(-2, -2) })
+                {
+                    Assert.DoesNotContain(cell, cells);               // inside the circle
+                }
+                Assert.Contains(new Vector2(-1, -3), cells);          // at distance 2, outside
+                Assert.Equal(121 - 1 - 1 - 9, cells.Count);
+
+                finder.Avoid.SetTypes(new List<Type> { typeof(instance_box) });
+                finder.Avoid.SetExceptionTypes(new List<Type>());
+                finder.Avoid.SetExceptionInstances(new List<Instance> { boxB });
+                finder.Avoid.SetPositions(new List<Vector2>());
+                finder.Avoid.SetAreas(new Dictionary<Vector2, float>());
+                finder.Avoid.SetInstances(new List<Instance> { room.GetInstanceByType(typeof(instance_block)) });
+                finder.CreateMap();
+                cells = Cells(finder);
+                Assert.DoesNotContain(new Vector2(3, 3), cells);      // avoided type
+                Assert.Contains(new Vector2(-3, 3), cells);           // exception instance
+                Assert.Contains(new Vector2(3, -3), cells);           // above yMax
+                Assert.DoesNotContain(Vector2.Zero, cells);           // avoided instance
+                Assert.Equal(121 - 2, cells.Count);
+            }
+            finally
+            {
+                finder.Destroy();
+            }
+        }
+
+        /// <summary>
+        /// No route: before any map (throws), to a destination off the map, and through a closed
+        /// wall, at once and in the background.
+        /// </summary>
+        [Fact]
+        public void NoRouteWhereNoneExists()
+        {
+            PathFinder finder = NewFinder();
+            try
+            {
+                string error = null;
+                try { finder.CreateRoute(new Vector2(-3, 0), new Vector2(3, 0)); }
+                catch (Exception ex) { error = ex.Message; }
+                Assert.Contains("CreateMap()", error);
+
+                for (int z = -5; z <= 5; z++)
+                {
+                    if (z != 0) Harness.Room.InstanceCreate(0, 0.5f, z, typeof(instance_box));
+                }
+                finder.Avoid.SetTypes(new List<Type> { typeof(instance_box), typeof(instance_block) });
+                finder.CreateMap();
+                Assert.Null(finder.CreateRoute(new Vector2(-3, 0), new Vector2(20, 0)));
+                Assert.Null(finder.CreateRoute(new Vector2(-3, 0), new Vector2(3, 0)));
+                int id = finder.CreateRouteAsync(new Vector2(-3, 2), new Vector2(3, -2));
+                Wait(finder, id);
+                Assert.Equal(Enums.PathFinderStatus.NoRouteFound, finder.GetRouteStatus(id));
+                Assert.Null(finder.GetCreatedRoute(id));
+            }
+            finally
+            {
+                finder.Destroy();
+            }
+        }
+
+        /// <summary>
+        /// A part rebuilt at once or in the background blocks a newly placed obstacle; routes at
+        /// once go around it, and around points avoided for one route only.
+        /// </summary>
+        [Fact]
+        public void RebuiltPartsAndOnceAvoidedPointsAreGoneAround()
+        {
+            PathFinder finder = NewFinder();
+            try
+            {
+                finder.Avoid.SetTypes(new List<Type> { typeof(instance_box) });
+                finder.CreateMap();
+                AssertRoute(finder.CreateRoute(new Vector2(-3, 2), new Vector2(3, 2)), new Vector2(-3, 2), new Vector2(3, 2));
+
+                Harness.Room.InstanceCreate(0, 0.5f, 2, typeof(instance_box));
+                finder.RecreateMapPart(new Vector2(-1, 1), new Vector2(1, 3));
+                AssertRoute(finder.CreateRoute(new Vector2(-3, 2), new Vector2(3, 2)), new Vector2(-3, 2), new Vector2(3, 2), new Vector2(0, 2));
+
+                Harness.Room.InstanceCreate(0, 0.5f, -2, typeof(instance_box));
+                finder.RecreateMapPartAsync(new Vector2(0, -2), new Vector2(0, -2));
+                Assert.True(finder.MapCreationInProgress);
+                Wait(finder, -1);
+                AssertRoute(finder.CreateRoute(new Vector2(-3, -2), new Vector2(3, -2)), new Vector2(-3, -2), new Vector2(3, -2), new Vector2(0, -2));
+
+                Vector2[] once = { new Vector2(0, -4), new Vector2(0, -3), new Vector2(0, -1) };
+                List<Vector2> route = finder.CreateRoute(new Vector2(-3, -3), new Vector2(3, -3), new List<Vector2>(once));
+                AssertRoute(route, new Vector2(-3, -3), new Vector2(3, -3), new Vector2(0, -2));
+                foreach (Vector2 cell in once)
+                {
+                    Assert.DoesNotContain(cell, route);
+                }
+            }
+            finally
+            {
+                finder.Destroy();
+            }
+        }
+    }
+}
