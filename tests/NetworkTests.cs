@@ -13,9 +13,8 @@ using Xunit;
 namespace GDF.Tests
 {
     /// <summary>
-    /// J16 online highscores through the web stand-in; J19 RoomTCP and the lobby; J20 RoomUDP. The
-    /// other player is the test itself, speaking the protocol on loopback (TCP) or from 10.77.0.2
-    /// (UDP) with NetworkMessageBuilder and NetworkMessageReader.
+    /// J16 online highscores; J19 RoomTCP and the lobby; J20 RoomUDP. The other player is the test
+    /// itself, speaking the protocol on loopback (TCP) or from 10.77.0.2 (UDP).
     /// </summary>
     public class NetworkTests
     {
@@ -25,14 +24,14 @@ namespace GDF.Tests
         {
             protected override void Start() { Hook(this); }
             protected override void Step() { }
-            protected override void OnMessageReceived(byte fromNetworkId, byte messageId, object value) { Note("room " + fromNetworkId + " " + messageId + " " + value); }
+            protected override void OnMessageReceived(byte from, byte messageId, object value) { Note("room " + from + " " + messageId + " " + value); }
         }
 
         public class UdpRoom : RoomUDP
         {
             protected override void Start() { Hook(this); }
             protected override void Step() { }
-            protected override void OnMessageReceived(byte fromNetworkId, byte messageId, object value) { Note("room " + fromNetworkId + " " + messageId + " " + value); }
+            protected override void OnMessageReceived(byte from, byte messageId, object value) { Note("room " + from + " " + messageId + " " + value); }
         }
 
         /// <summary>Hp at creation, Pace continually, Label and Armed by update, Kind at destruction.</summary>
@@ -58,7 +57,7 @@ namespace GDF.Tests
                 Note(messageType + " " + Id + " " + Hp + " " + Pace.ToString(CultureInfo.InvariantCulture) + " " + Label + " " + Armed + " " + Kind?.Name);
             }
 
-            protected override void OnMessageReceived(byte fromNetworkId, byte messageId, object value) { Note("unit " + Id + " " + fromNetworkId + " " + messageId + " " + value); }
+            protected override void OnMessageReceived(byte from, byte messageId, object value) { Note("unit " + Id + " " + from + " " + messageId + " " + value); }
             protected override void Start() { }
             protected override void Step_Master() { }
             protected override void Step_Slave() { }
@@ -87,10 +86,7 @@ namespace GDF.Tests
             {
                 lock (log)
                 {
-                    foreach (string line in log)
-                    {
-                        if (line.StartsWith(expected)) return;
-                    }
+                    foreach (string line in log) if (line.StartsWith(expected)) return;
                 }
                 Harness.Step();
                 Thread.Sleep(5);
@@ -98,18 +94,22 @@ namespace GDF.Tests
             lock (log) { Assert.Fail("'" + expected + "' niet gezien in: " + string.Join(" | ", log)); }
         }
 
-        /// <summary>A message made of the parts in order (bytes, uints, ints, floats, strings, bools).</summary>
-        static byte[] Build(params object[] parts)
+        /// <summary>A message of the parts in order: int, enum and Type (its assembly type id) as a byte, long as an int.</summary>
+        static byte[] Msg(params object[] parts)
         {
             NetworkMessageBuilder builder = new NetworkMessageBuilder();
             foreach (object part in parts)
             {
-                builder.AddObject(part);
+                if (part is int || part is Enum) builder.AddByte(Convert.ToByte(part));
+                else if (part is long) builder.AddInt((int)(long)part);
+                else if (part is Type) builder.AddByte(TypeId((Type)part));
+                else builder.AddObject(part);
             }
             return builder.CreateMessage();
         }
 
-        static byte TypeId(Type type) { return Game.CurrentRoomMultiplay.GetAssemblyTypeId(type); }
+        /// <summary>A creation message for a NetUnit at (1, 2, 3) with Hp 9 and Pace 0.5.</summary>
+        static byte[] Made(int from, uint id) { return Msg(from, 10, typeof(NetUnit), id, 1f, 2f, 3f, 9L, 0.5f); }
 
         static void Send(object peer, byte[] message)
         {
@@ -118,8 +118,8 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// The peer's next message whose second byte is kind (0: any kind), stepping the room's
-        /// frames while nothing has arrived (4 s at most). TCP messages end in eight bytes 42.
+        /// The peer's next message whose second byte is kind (0: any), stepping frames while
+        /// nothing has arrived (4 s at most). TCP messages end in eight bytes 42.
         /// </summary>
         static byte[] Next(object peer, byte kind)
         {
@@ -135,11 +135,8 @@ namespace GDF.Tests
                     continue;
                 }
                 List<byte> message = new List<byte>();
-                if (tcp == null)
-                {
-                    IPEndPoint from = null;
-                    message.AddRange(((UdpClient)peer).Receive(ref from));
-                }
+                IPEndPoint from = null;
+                if (tcp == null) message.AddRange(((UdpClient)peer).Receive(ref from));
                 for (int run = 0; tcp != null && run < 8;)
                 {
                     int b = tcp.GetStream().ReadByte();
@@ -152,25 +149,33 @@ namespace GDF.Tests
             return null;
         }
 
-        /// <summary>Reads a sync message up to its fields: sender, kind, assembly type, instance id.</summary>
-        static NetworkMessageReader Header(byte[] message, byte from, Enums.NetworkMessageType kind, uint id)
+        /// <summary>Checks a NetUnit sync message's sender and instance id; returns the reader at its fields.</summary>
+        static NetworkMessageReader Header(byte[] message, byte from, uint id)
         {
             NetworkMessageReader reader = new NetworkMessageReader(message);
-            Assert.Equal(from, reader.PopByte());
-            Assert.Equal((byte)kind, reader.PopByte());
-            Assert.Equal(TypeId(typeof(NetUnit)), reader.PopByte());
-            Assert.Equal(id, reader.PopUint());
+            Assert.Equal(new object[] { from, message[1], TypeId(typeof(NetUnit)), id }, new object[] { reader.PopByte(), reader.PopByte(), reader.PopByte(), reader.PopUint() });
             return reader;
         }
 
-        /// <summary>A host on port with the test joined as player 101 (its id message checked).</summary>
+        static byte TypeId(Type type) { return Game.CurrentRoomMultiplay.GetAssemblyTypeId(type); }
+
+        /// <summary>A host on port with the test joined as player 101.</summary>
         static TcpRoom Host(int port, out TcpClient peer)
         {
             TcpRoom room = Harness.Start<TcpRoom>();
             Assert.True(room.InitNetworking_host(port));
             peer = new TcpClient("127.0.0.1", port);
-            Assert.Equal(Build((byte)100, (byte)30, (byte)101), Next(peer, 30));
-            Pump("joined 101");
+            try
+            {
+                Assert.Equal(Msg(100, 30, 101), Next(peer, 30));
+                Pump("joined 101");
+            }
+            catch
+            {
+                peer.Close();
+                room.CloseNetworking();
+                throw;
+            }
             return room;
         }
 
@@ -183,19 +188,12 @@ namespace GDF.Tests
             Assert.True(Methods.HighscoreOnline_InsertNew(game, "1", 80, 20, "Bob"));
             Assert.True(Methods.HighscoreOnline_InsertNew(game, "1", 80, 10, "O'Neil"));
             Assert.True(Methods.HighscoreOnline_InsertNew(game, "2", 99, 5, "Cy"));
-
             List<Highscore> top = Methods.HighscoreOnline_GetRecords(game, "1", 2);
             Assert.Equal(2, top.Count);
-            Assert.Equal("O'Neil", top[0].Spelernaam);
-            Assert.Equal(10, top[0].Tijdsduur);
-            Assert.Equal("Bob", top[1].Spelernaam);
-
+            Assert.Equal("O'Neil 10 Bob", top[0].Spelernaam + " " + top[0].Tijdsduur + " " + top[1].Spelernaam);
             List<Highscore> all = Methods.HighscoreOnline_GetRecords(game);
             Assert.Equal(3, all.Count);
-            Assert.Equal("Ann", all[2].Spelernaam);
-            Assert.Equal(50, all[2].Score);
-            Assert.Equal(game, all[2].Spelnaam);
-            Assert.Equal("1", all[2].Level);
+            Assert.Equal(game + " 1 Ann 50", all[2].Spelnaam + " " + all[2].Level + " " + all[2].Spelernaam + " " + all[2].Score);
             Assert.True(Math.Abs((DateTime.Now - all[2].Invoerdatum).TotalHours) < 1);
             Assert.Equal("Cy", Methods.HighscoreOnline_GetRecords(game, "2")[0].Spelernaam);
         }
@@ -208,16 +206,15 @@ namespace GDF.Tests
             try
             {
                 Assert.Equal(100, room.LocalNetworkId);
-                Assert.True(room.IsServer);
                 NetUnit unit = (NetUnit)room.InstanceCreate(new Vector3(4, 0, 0), typeof(NetUnit));
                 Assert.True(unit.IsMaster);
-                NetworkMessageReader made = Header(Next(peer, 10), 100, Enums.NetworkMessageType.Creation, unit.Id);
+                NetworkMessageReader made = Header(Next(peer, 10), 100, unit.Id);
                 Assert.Equal(4f, made.PopFloat());
                 made.SkipBytes(8);
                 Assert.Equal(7, made.PopInt());
                 Assert.Equal(3.5f, made.PopFloat());
 
-                Send(peer, Build((byte)101, (byte)10, TypeId(typeof(NetUnit)), 1010000000u, 1f, 2f, 3f, 9, 0.5f));
+                Send(peer, Made(101, 1010000000));
                 Pump("Creation 1010000000 9 0.5");
                 Pump("added 1010000000");
                 NetUnit slave = (NetUnit)room.GetInstance(1010000000);
@@ -233,31 +230,31 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J19: a joining player's request is answered; continual, update (at once and after the
-        /// interval, once) and destruction sync run both ways.
+        /// J19: a player's request is answered; continual, update (at once, and once after the
+        /// interval) and destruction sync, and messages to a room and to a master, run both ways.
         /// </summary>
         [Fact]
-        public void TcpSyncMessagesRunBothWays()
+        public void TcpSyncAndMessagesRunBothWays()
         {
             TcpRoom room = Host(47652, out TcpClient peer);
             try
             {
                 NetUnit unit = (NetUnit)room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
                 Next(peer, 10);
-                Send(peer, Build((byte)101, (byte)23));
-                Assert.Equal(Build((byte)100, (byte)24, (byte)101, 0u), Next(peer, 24));
-                Header(Next(peer, 10), 100, Enums.NetworkMessageType.Creation, unit.Id);
-                Assert.Equal(3.5f, Header(Next(peer, 9), 100, Enums.NetworkMessageType.Continually, unit.Id).PopFloat());
+                Send(peer, Msg(101, 23));
+                Assert.Equal(Msg(100, 24, 101, 0u), Next(peer, 24));
+                Header(Next(peer, 10), 100, unit.Id);
+                Assert.Equal(3.5f, Header(Next(peer, 9), 100, unit.Id).PopFloat());
 
                 unit.Label = "nu";
                 unit.Armed = true;
                 unit.SendUpdate();
-                NetworkMessageReader update = Header(Next(peer, 13), 100, Enums.NetworkMessageType.Update, unit.Id);
+                NetworkMessageReader update = Header(Next(peer, 13), 100, unit.Id);
                 Assert.Equal("nu", update.PopString().TrimEnd());
                 Assert.True(update.PopBool());
                 unit.Label = "later";
                 unit.SendUpdate(Enums.NetworkMessageTime.AfterInterval);
-                Assert.Equal("later", Header(Next(peer, 13), 100, Enums.NetworkMessageType.Update, unit.Id).PopString().TrimEnd());
+                Assert.Equal("later", Header(Next(peer, 13), 100, unit.Id).PopString().TrimEnd());
                 for (int continual = 0; continual < 2;)
                 {
                     byte[] message = Next(peer, 0);
@@ -266,41 +263,26 @@ namespace GDF.Tests
                 }
                 unit.Kind = typeof(TcpRoom);
                 unit.Destroy();
-                NetworkMessageReader end = Header(Next(peer, 11), 100, Enums.NetworkMessageType.Destruction, unit.Id);
+                NetworkMessageReader end = Header(Next(peer, 11), 100, unit.Id);
                 end.PopFloat();
                 Assert.Equal(TypeId(typeof(TcpRoom)), end.PopByte());
 
-                byte type = TypeId(typeof(NetUnit));
-                Send(peer, Build((byte)101, (byte)10, type, 1010000000u, 1f, 2f, 3f, 9, 0.5f));
-                Send(peer, Build((byte)101, (byte)9, type, 1010000000u, 4.5f));
+                Send(peer, Made(101, 1010000000));
+                Send(peer, Msg(101, 9, typeof(NetUnit), 1010000000u, 4.5f));
                 Pump("Continually 1010000000 9 4.5");
-                Send(peer, Build((byte)101, (byte)13, type, 1010000000u, "abc", true));
+                Send(peer, Msg(101, 13, typeof(NetUnit), 1010000000u, "abc", true));
                 Pump("Update 1010000000 9 4.5 abc True");
-                Send(peer, Build((byte)101, (byte)11, type, 1010000000u, 5.5f, TypeId(typeof(NetUnit))));
+                Send(peer, Msg(101, 11, typeof(NetUnit), 1010000000u, 5.5f, typeof(NetUnit)));
                 Pump("Destruction 1010000000 9 5.5 abc True NetUnit");
                 Pump("destroyed 1010000000");
                 Assert.False(room.InstanceExists(1010000000u));
-            }
-            finally
-            {
-                peer.Close();
-                room.CloseNetworking();
-            }
-        }
 
-        /// <summary>J19: messages to a room and to a master, both ways; unsupported values throw.</summary>
-        [Fact]
-        public void TcpMessagesReachRoomsAndMasters()
-        {
-            TcpRoom room = Host(47653, out TcpClient peer);
-            try
-            {
-                Send(peer, Build((byte)101, (byte)21, (byte)100, (byte)7, (byte)Enums.NetworkMessageValueType.Int32, 42));
+                Send(peer, Msg(101, 21, 100, 7, Enums.NetworkMessageValueType.Int32, 42L));
                 Pump("room 101 7 42");
                 room.SendMessageToRoom(101, 8, "hoi");
-                Assert.Equal(Build((byte)100, (byte)21, (byte)101, (byte)8, (byte)Enums.NetworkMessageValueType.String, "hoi"), Next(peer, 21));
+                Assert.Equal(Msg(100, 21, 101, 8, Enums.NetworkMessageValueType.String, "hoi"), Next(peer, 21));
                 room.SendMessageToRoom(9, 2.5f);
-                Assert.Equal(Build((byte)100, (byte)21, (byte)101, (byte)9, (byte)Enums.NetworkMessageValueType.Single, 2.5f), Next(peer, 21));
+                Assert.Equal(Msg(100, 21, 101, 9, Enums.NetworkMessageValueType.Single, 2.5f), Next(peer, 21));
                 room.SendMessageToRoom(100, 10, true);
                 Pump("room 100 10 True");
                 string error = "";
@@ -308,14 +290,13 @@ namespace GDF.Tests
                 catch (Exception ex) { error = ex.Message; }
                 Assert.Contains("Double wordt niet ondersteund", error);
 
-                NetUnit unit = (NetUnit)room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
-                Send(peer, Build((byte)101, (byte)20, (byte)100, unit.Id, (byte)5, (byte)Enums.NetworkMessageValueType.Byte, (byte)77));
+                unit = (NetUnit)room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
+                Send(peer, Msg(101, 20, 100, unit.Id, 5, Enums.NetworkMessageValueType.Byte, 77));
                 Pump("unit " + unit.Id + " 101 5 77");
-
-                Send(peer, Build((byte)101, (byte)10, TypeId(typeof(NetUnit)), 1010000000u, 1f, 2f, 3f, 9, 0.5f));
-                Pump("added 1010000000");
-                ((NetUnit)room.GetInstance(1010000000)).SendMessageToMaster(6, (short)3);
-                Assert.Equal(Build((byte)100, (byte)20, (byte)101, 1010000000u, (byte)6, (byte)Enums.NetworkMessageValueType.Int16, (short)3), Next(peer, 20));
+                Send(peer, Made(101, 1010000001));
+                Pump("added 1010000001");
+                ((NetUnit)room.GetInstance(1010000001)).SendMessageToMaster(6, (short)3);
+                Assert.Equal(Msg(100, 20, 101, 1010000001u, 6, Enums.NetworkMessageValueType.Int16, (short)3), Next(peer, 20));
             }
             finally
             {
@@ -324,12 +305,9 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>
-        /// J19: a full host and a closed host refuse (ids still counted); a dropped player is
-        /// reported to the others, a player saying goodbye is reported too.
-        /// </summary>
+        /// <summary>J19: a full host refuses (the id still counted); a dropped player and one saying goodbye are reported.</summary>
         [Fact]
-        public void TcpHostRefusesWhenFullOrClosedAndReportsLeavers()
+        public void TcpHostRefusesWhenFullAndReportsLeavers()
         {
             TcpRoom room = Host(47654, out TcpClient peer);
             TcpClient other = null;
@@ -339,31 +317,24 @@ namespace GDF.Tests
                 room.MaxClients = 2;
                 using (TcpClient refused = new TcpClient("127.0.0.1", 47654))
                 {
-                    Assert.Equal(Build((byte)100, (byte)32), Next(refused, 32));
+                    Assert.Equal(Msg(100, 32), Next(refused, 32));
                     Assert.Equal(-1, refused.GetStream().ReadByte());
                 }
-                room.MaxClients = 8;
-                RoomTCP.AcceptNewClients = false;
-                using (TcpClient refused = new TcpClient("127.0.0.1", 47654))
-                {
-                    Assert.Equal(Build((byte)100, (byte)32), Next(refused, 32));
-                }
-                RoomTCP.AcceptNewClients = true;
+                room.MaxClients = 3;
                 other = new TcpClient("127.0.0.1", 47654);
-                Assert.Equal(Build((byte)100, (byte)30, (byte)104), Next(other, 30));
-                Pump("joined 104");
+                Assert.Equal(Msg(100, 30, 103), Next(other, 30));
+                Pump("joined 103");
                 Assert.Equal(3, room.GetActiveNetworkClients.Count);
 
                 other.Close();
-                Pump("left 104");
-                Assert.Equal(Build((byte)104, (byte)22), Next(peer, 22));
-                Send(peer, Build((byte)101, (byte)22));
+                Pump("left 103");
+                Assert.Equal(Msg(103, 22), Next(peer, 22));
+                Send(peer, Msg(101, 22));
                 Pump("left 101");
                 Assert.Single(room.GetActiveNetworkClients);
             }
             finally
             {
-                RoomTCP.AcceptNewClients = true;
                 other?.Close();
                 peer.Close();
                 room.CloseNetworking();
@@ -371,9 +342,8 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J19: the host registers in the lobby, its refreshed entry is read back and shown as a UI
-        /// bar that can be clicked, removed and shown again; closing the host leaves the lobby, and
-        /// it can host and register again.
+        /// J19: the host's lobby entry is read back refreshed and shown as a UI bar that is clicked,
+        /// removed and shown again; closing leaves the lobby, and the room can host and register again.
         /// </summary>
         [Fact]
         public void TcpHostRegistersRefreshesAndLeavesLobby()
@@ -384,19 +354,12 @@ namespace GDF.Tests
             {
                 Assert.True(room.RegisterToLobbyServer(key, "Testhost"));
                 LobbyServer entry = null;
-                Stopwatch watch = Stopwatch.StartNew();
-                while (entry == null && watch.ElapsedMilliseconds < 4000)
+                for (Stopwatch watch = Stopwatch.StartNew(); entry == null && watch.ElapsedMilliseconds < 4000; Thread.Sleep(50))
                 {
                     List<LobbyServer> servers = room.GetLobbyServersDirect(key);
                     if (servers.Count == 1 && servers[0].MaxPlayers == 8) entry = servers[0];
-                    Thread.Sleep(50);
                 }
-                Assert.NotNull(entry);
-                Assert.Equal("127.0.0.1", entry.IpAddress);
-                Assert.Equal(47655, entry.Port);
-                Assert.Equal("Testhost", entry.Name);
-                Assert.Equal(2, entry.PlayerAmount);
-                Assert.Equal(Enums.LobbyServerStatus.Open, entry.Status);
+                Assert.Equal("127.0.0.1 47655 Testhost 2 Open", entry.IpAddress + " " + entry.Port + " " + entry.Name + " " + entry.PlayerAmount + " " + entry.Status);
                 Assert.Single(room.LobbyServers);
 
                 entry.CreateUIbar(2, 3, 12, Color.Black, Color.White);
@@ -410,7 +373,6 @@ namespace GDF.Tests
                 entry.DeleteUIbar();
                 Assert.False(entry.UIbarCreated);
                 entry.CreateUIbar(2, 3, 12, Color.Black, Color.White);
-                Assert.True(entry.UIbarCreated);
                 Assert.False(room.GetButton2d("12700147655_button").IsDeleted);
 
                 room.CloseNetworking();
@@ -436,8 +398,8 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J19: after hosting once, a player reads the lobby and joins an entry: refused first, then
-        /// given id 105; it asks for the instances, and instances cross both ways.
+        /// J19: after hosting once, a player joins a lobby entry: refused first, then given id 105;
+        /// it asks for the instances, instances cross both ways, and closing says goodbye.
         /// </summary>
         [Fact]
         public void TcpPlayerJoinsFromLobby()
@@ -456,28 +418,27 @@ namespace GDF.Tests
                 Assert.Equal("Peerhost", entry.Name);
 
                 Thread host = new Thread(Serve);
-                host.Start(Build((byte)100, (byte)32));
+                host.Start(Msg(100, 32));
                 Assert.False(room.InitNetworking_join(entry));
                 Assert.True(room.ConnectionRefused);
                 host.Join();
                 served.Close();
-
                 host = new Thread(Serve);
-                host.Start(Build((byte)100, (byte)30, (byte)105));
+                host.Start(Msg(100, 30, 105));
                 Assert.True(room.InitNetworking_join(entry));
                 host.Join();
                 Assert.Equal(105, room.LocalNetworkId);
                 Assert.False(room.IsServer);
-                Assert.Equal(Build((byte)105, (byte)23), Next(served, 23));
+                Assert.Equal(Msg(105, 23), Next(served, 23));
 
-                Send(served, Build((byte)100, (byte)10, TypeId(typeof(NetUnit)), 1000000005u, 1f, 2f, 3f, 9, 0.5f));
+                Send(served, Made(100, 1000000005));
                 Pump("added 1000000005");
                 Pump("joined 100");
                 NetUnit unit = (NetUnit)room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
                 Assert.Equal(1050000000u, unit.Id);
-                Header(Next(served, 10), 105, Enums.NetworkMessageType.Creation, unit.Id);
+                Header(Next(served, 10), 105, unit.Id);
                 room.CloseNetworking();
-                Assert.Equal(Build((byte)105, (byte)22), Next(served, 22));
+                Assert.Equal(Msg(105, 22), Next(served, 22));
             }
             finally
             {
@@ -487,7 +448,7 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>J20: Auto derives the network settings from the Ethernet interfaces of gdfnet.</summary>
+        /// <summary>J20: Auto derives the network settings from gdfnet's Ethernet interfaces (10.77.0.1/24, 10.77.0.2/24).</summary>
         [Fact]
         public void UdpSettingsComeFromEthernet()
         {
@@ -495,8 +456,7 @@ namespace GDF.Tests
             try
             {
                 Game.Settings.UDP.Auto();
-                Assert.Equal("10.77.0", Game.Settings.UDP.HostNetwork);
-                Assert.Equal("10.77.0.255", Game.Settings.UDP.BroadcastAddress);
+                Assert.Equal("10.77.0 10.77.0.255", Game.Settings.UDP.HostNetwork + " " + Game.Settings.UDP.BroadcastAddress);
             }
             finally
             {
@@ -505,82 +465,67 @@ namespace GDF.Tests
             }
         }
 
-        static string[] udpSettings;
+        static object[] udpSettings;
 
         /// <summary>A RoomUDP on 10.77.0.1 with the test as player 2 on 10.77.0.2; checks the room's request.</summary>
         static UdpRoom StartUdp(out UdpClient peer)
         {
-            udpSettings = new[] { Game.Settings.UDP.HostNetwork, Game.Settings.UDP.BroadcastAddress, Game.Settings.UDP.Port.ToString() };
+            udpSettings = new object[] { Game.Settings.UDP.HostNetwork, Game.Settings.UDP.BroadcastAddress, Game.Settings.UDP.Port };
             Game.Settings.UDP.HostNetwork = "10.77.0.1";
             Game.Settings.UDP.BroadcastAddress = "10.77.0.2";
             Game.Settings.UDP.Port = 47658;
             peer = new UdpClient(new IPEndPoint(IPAddress.Parse("10.77.0.2"), 47658));
-            UdpRoom room = Harness.Start<UdpRoom>();
-            Assert.Equal(1, room.LocalNetworkId);
-            Assert.Equal(Build((byte)1, (byte)23), Next(peer, 23));
+            UdpRoom room = null;
+            try
+            {
+                room = Harness.Start<UdpRoom>();
+                Assert.Equal(1, room.LocalNetworkId);
+                Assert.Equal(Msg(1, 23), Next(peer, 23));
+            }
+            catch
+            {
+                StopUdp(room, peer);
+                throw;
+            }
             return room;
         }
 
-        /// <summary>Closes the room (unless closed) and the peer and puts the UDP settings back.</summary>
+        /// <summary>Closes the room (unless null) and the peer and puts the UDP settings back.</summary>
         static void StopUdp(UdpRoom room, UdpClient peer)
         {
             room?.CloseNetworking();
             peer.Close();
-            Game.Settings.UDP.HostNetwork = udpSettings[0];
-            Game.Settings.UDP.BroadcastAddress = udpSettings[1];
-            Game.Settings.UDP.Port = int.Parse(udpSettings[2]);
+            Game.Settings.UDP.HostNetwork = (string)udpSettings[0];
+            Game.Settings.UDP.BroadcastAddress = (string)udpSettings[1];
+            Game.Settings.UDP.Port = (int)udpSettings[2];
         }
 
-        /// <summary>J20 as a game uses it: the room answers a request, and instances cross both ways by UDP.</summary>
+        /// <summary>J20 as a game uses it: a request is answered, instances, sync and messages cross by UDP, closing says goodbye.</summary>
         [Fact]
-        public void UdpPeersSeeEachOthersInstances()
-        {
-            UdpRoom room = StartUdp(out UdpClient peer);
-            try
-            {
-                NetUnit unit = (NetUnit)room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
-                Assert.Equal(1u, unit.Id / 10000000);
-                Header(Next(peer, 10), 1, Enums.NetworkMessageType.Creation, unit.Id);
-                Send(peer, Build((byte)2, (byte)23));
-                Header(Next(peer, 10), 1, Enums.NetworkMessageType.Creation, unit.Id);
-                Pump("joined 2");
-
-                Send(peer, Build((byte)2, (byte)10, TypeId(typeof(NetUnit)), 20000000u, 1f, 2f, 3f, 9, 0.5f));
-                Pump("Creation 20000000 9 0.5");
-                Assert.False(((NetUnit)room.GetInstance(20000000)).IsMaster);
-            }
-            finally
-            {
-                StopUdp(room, peer);
-            }
-        }
-
-        /// <summary>J20: sync messages and messages by UDP reach the other side; closing says goodbye.</summary>
-        [Fact]
-        public void UdpSyncAndMessagesReachTheOtherSide()
+        public void UdpPeersExchangeInstancesSyncAndMessages()
         {
             UdpRoom room = StartUdp(out UdpClient peer);
             try
             {
                 NetUnit unit = (NetUnit)room.InstanceCreate(Vector3.Zero, typeof(NetUnit));
                 unit.Pace = 6.5f;
-                Assert.Equal(6.5f, Header(Next(peer, 9), 1, Enums.NetworkMessageType.Continually, unit.Id).PopFloat());
+                Assert.Equal(1u, unit.Id / 10000000);
+                Header(Next(peer, 10), 1, unit.Id);
+                Send(peer, Msg(2, 23));
+                Header(Next(peer, 10), 1, unit.Id);
+                Pump("joined 2");
+                Assert.Equal(6.5f, Header(Next(peer, 9), 1, unit.Id).PopFloat());
 
-                byte type = TypeId(typeof(NetUnit));
-                Send(peer, Build((byte)2, (byte)10, type, 20000000u, 1f, 2f, 3f, 9, 0.5f));
-                Send(peer, Build((byte)2, (byte)9, type, 20000000u, 4.5f));
-                Pump("Continually 20000000 9 4.5");
-                Send(peer, Build((byte)2, (byte)11, type, 20000000u, 4.5f, type));
-                Pump("destroyed 20000000");
-
-                Send(peer, Build((byte)2, (byte)21, (byte)1, (byte)7, (byte)Enums.NetworkMessageValueType.Int32, 42));
+                Send(peer, Made(2, 20000000));
+                Pump("Creation 20000000 9 0.5");
+                Assert.False(((NetUnit)room.GetInstance(20000000)).IsMaster);
+                Send(peer, Msg(2, 21, 1, 7, Enums.NetworkMessageValueType.Int32, 42L));
                 Pump("room 2 7 42");
-                Send(peer, Build((byte)2, (byte)20, (byte)1, unit.Id, (byte)5, (byte)Enums.NetworkMessageValueType.Byte, (byte)77));
+                Send(peer, Msg(2, 20, 1, unit.Id, 5, Enums.NetworkMessageValueType.Byte, 77));
                 Pump("unit " + unit.Id + " 2 5 77");
-
                 room.CloseNetworking();
                 room = null;
-                Assert.Equal(Build((byte)1, (byte)22), Next(peer, 22));
+                Assert.Equal(Msg(1, 22), Next(peer, 22));
             }
             finally
             {

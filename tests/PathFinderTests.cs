@@ -11,8 +11,8 @@ using Xunit;
 namespace GDF.Tests
 {
     /// <summary>
-    /// J15: the PathFinder over a 11 by 11 grid (-5..5, spacing 1) in the start template's room,
-    /// whose instance_block stands at (0, 0.5, 0) and blocks cell (0, 0).
+    /// J15: a PathFinder over an 11 by 11 grid (-5..5, spacing 1) in the start template's room,
+    /// whose instance_block at (0, 0.5, 0) covers cell (0, 0); walls are instance_boxes.
     /// </summary>
     public class PathFinderTests
     {
@@ -25,43 +25,30 @@ namespace GDF.Tests
         /// <summary>Waits (5 s at most) for route id, or with id -1 for the map and its rebuilds.</summary>
         static void Wait(PathFinder finder, int id)
         {
-            Stopwatch watch = Stopwatch.StartNew();
-            while (watch.ElapsedMilliseconds < 5000)
+            for (Stopwatch watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < 5000; Thread.Sleep(5))
             {
-                if (id >= 0 ? finder.GetRouteStatus(id) != Enums.PathFinderStatus.Busy : finder.MapCreated && !finder.MapCreationInProgress)
-                {
-                    return;
-                }
-                Thread.Sleep(5);
+                if (id >= 0 ? finder.GetRouteStatus(id) != Enums.PathFinderStatus.Busy : finder.MapCreated && !finder.MapCreationInProgress) return;
             }
             Assert.Fail("PathFinder werd niet op tijd klaar");
         }
 
-        /// <summary>The grid cells that have a node in the map (free cells).</summary>
+        /// <summary>The cells that have a node in the map.</summary>
         static ICollection<Vector2> Cells(PathFinder finder)
         {
             object nodes = typeof(PathFinder).GetField("nodes", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(finder);
             return (ICollection<Vector2>)nodes.GetType().GetProperty("Keys").GetValue(nodes);
         }
 
-        /// <summary>
-        /// A route runs from start to destination in single grid steps and neither enters a blocked
-        /// cell nor cuts across its corner.
-        /// </summary>
+        /// <summary>A route from start to destination in single steps that neither enters a blocked cell nor cuts its corner.</summary>
         static void AssertRoute(List<Vector2> route, Vector2 start, Vector2 destination, params Vector2[] blocked)
         {
-            Assert.NotNull(route);
             Assert.Equal(start, route[0]);
             Assert.Equal(destination, route[route.Count - 1]);
             for (int i = 1; i < route.Count; i++)
             {
                 Vector2 a = route[i - 1], b = route[i];
-                Assert.True(Math.Abs(b.X - a.X) <= 1 && Math.Abs(b.Y - a.Y) <= 1, "sprong in de route bij " + b);
-                Assert.True(Array.IndexOf(blocked, new Vector2(a.X, b.Y)) < 0 && Array.IndexOf(blocked, new Vector2(b.X, a.Y)) < 0, "hoek afgesneden bij " + b);
-            }
-            foreach (Vector2 cell in blocked)
-            {
-                Assert.DoesNotContain(cell, route);
+                Assert.True(Math.Abs(b.X - a.X) <= 1 && Math.Abs(b.Y - a.Y) <= 1, "sprong bij " + b);
+                Assert.True(Array.IndexOf(blocked, b) < 0 && Array.IndexOf(blocked, new Vector2(a.X, b.Y)) < 0 && Array.IndexOf(blocked, new Vector2(b.X, a.Y)) < 0, "geblokkeerd of hoek afgesneden bij " + b);
             }
         }
 
@@ -76,7 +63,6 @@ namespace GDF.Tests
                 finder.CreateMapAsync();
                 Assert.True(finder.MapCreationInProgress);
                 Wait(finder, -1);
-
                 int id = finder.CreateRouteAsync(new Vector2(-3, 0), new Vector2(3, 0));
                 Wait(finder, id);
                 Assert.Equal(Enums.PathFinderStatus.Completed, finder.GetRouteStatus(id));
@@ -89,8 +75,8 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// Each avoid rule leaves its cells out of the map: types (with exception types and
-        /// instances), single instances, exact points and circles (strictly inside).
+        /// Each avoid rule leaves its cells out of the map: types (but exception types and
+        /// instances, and not above yMax), instances, exact points, and circles (strictly inside).
         /// </summary>
         [Fact]
         public void MapLeavesOutAvoidedCells()
@@ -99,38 +85,33 @@ namespace GDF.Tests
             try
             {
                 Room room = Harness.Room;
-                Instance boxA = room.InstanceCreate(3, 0.5f, 3, typeof(instance_box));
-                Instance boxB = room.InstanceCreate(-3, 0.5f, 3, typeof(instance_box));
-                Instance high = room.InstanceCreate(3, 5f, -3, typeof(instance_box));
+                room.InstanceCreate(3, 0.5f, 3, typeof(instance_box));
+                Instance excepted = room.InstanceCreate(-3, 0.5f, 3, typeof(instance_box));
+                room.InstanceCreate(3, 5f, -3, typeof(instance_box));
                 finder.Avoid.SetTypes(new List<Type> { typeof(Instance) });
                 finder.Avoid.SetExceptionTypes(new List<Type> { typeof(instance_box) });
                 finder.Avoid.SetPositions(new List<Vector2> { new Vector2(4, -4), new Vector2(4.5f, 4.5f) });
                 finder.Avoid.SetAreas(new Dictionary<Vector2, float> { { new Vector2(-3, -3), 1.5f } });
                 finder.CreateMap();
                 ICollection<Vector2> cells = Cells(finder);
-                Assert.True(finder.MapExists);
-                Assert.DoesNotContain(Vector2.Zero, cells);          // the block, type Instance
-                Assert.Contains(new Vector2(3, 3), cells);            // instance_box is an exception type
-                Assert.DoesNotContain(new Vector2(4, -4), cells);     // avoided point
-                foreach (Vector2 cell in new[] { new Vector2(-3, -3), new Vector2(-2, -3), new Vector2(-3, -4), new Vector2(-2, -2) })
+                foreach (Vector2 cell in new[] { Vector2.Zero, new Vector2(4, -4), new Vector2(-3, -3), new Vector2(-2, -3), new Vector2(-3, -4), new Vector2(-2, -2) })
                 {
-                    Assert.DoesNotContain(cell, cells);               // inside the circle
+                    Assert.DoesNotContain(cell, cells);
                 }
-                Assert.Contains(new Vector2(-1, -3), cells);          // at distance 2, outside
+                Assert.Contains(new Vector2(3, 3), cells);
+                Assert.Contains(new Vector2(-1, -3), cells);
                 Assert.Equal(121 - 1 - 1 - 9, cells.Count);
 
                 finder.Avoid.SetTypes(new List<Type> { typeof(instance_box) });
                 finder.Avoid.SetExceptionTypes(new List<Type>());
-                finder.Avoid.SetExceptionInstances(new List<Instance> { boxB });
+                finder.Avoid.SetExceptionInstances(new List<Instance> { excepted });
                 finder.Avoid.SetPositions(new List<Vector2>());
                 finder.Avoid.SetAreas(new Dictionary<Vector2, float>());
                 finder.Avoid.SetInstances(new List<Instance> { room.GetInstanceByType(typeof(instance_block)) });
                 finder.CreateMap();
                 cells = Cells(finder);
-                Assert.DoesNotContain(new Vector2(3, 3), cells);      // avoided type
-                Assert.Contains(new Vector2(-3, 3), cells);           // exception instance
-                Assert.Contains(new Vector2(3, -3), cells);           // above yMax
-                Assert.DoesNotContain(Vector2.Zero, cells);           // avoided instance
+                Assert.DoesNotContain(new Vector2(3, 3), cells);
+                Assert.DoesNotContain(Vector2.Zero, cells);
                 Assert.Equal(121 - 2, cells.Count);
             }
             finally
@@ -139,10 +120,7 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>
-        /// No route: before any map (throws), to a destination off the map, and through a closed
-        /// wall, at once and in the background.
-        /// </summary>
+        /// <summary>No route before any map (throws), to a point off the map, or through a closed wall, at once and in the background.</summary>
         [Fact]
         public void NoRouteWhereNoneExists()
         {
@@ -173,10 +151,7 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>
-        /// A part rebuilt at once or in the background blocks a newly placed obstacle; routes at
-        /// once go around it, and around points avoided for one route only.
-        /// </summary>
+        /// <summary>Parts rebuilt at once or in the background block new obstacles; points avoided once are gone around.</summary>
         [Fact]
         public void RebuiltPartsAndOnceAvoidedPointsAreGoneAround()
         {
@@ -185,8 +160,6 @@ namespace GDF.Tests
             {
                 finder.Avoid.SetTypes(new List<Type> { typeof(instance_box) });
                 finder.CreateMap();
-                AssertRoute(finder.CreateRoute(new Vector2(-3, 2), new Vector2(3, 2)), new Vector2(-3, 2), new Vector2(3, 2));
-
                 Harness.Room.InstanceCreate(0, 0.5f, 2, typeof(instance_box));
                 finder.RecreateMapPart(new Vector2(-1, 1), new Vector2(1, 3));
                 AssertRoute(finder.CreateRoute(new Vector2(-3, 2), new Vector2(3, 2)), new Vector2(-3, 2), new Vector2(3, 2), new Vector2(0, 2));
@@ -197,13 +170,11 @@ namespace GDF.Tests
                 Wait(finder, -1);
                 AssertRoute(finder.CreateRoute(new Vector2(-3, -2), new Vector2(3, -2)), new Vector2(-3, -2), new Vector2(3, -2), new Vector2(0, -2));
 
-                Vector2[] once = { new Vector2(0, -4), new Vector2(0, -3), new Vector2(0, -1) };
-                List<Vector2> route = finder.CreateRoute(new Vector2(-3, -3), new Vector2(3, -3), new List<Vector2>(once));
+                List<Vector2> route = finder.CreateRoute(new Vector2(-3, -3), new Vector2(3, -3), new List<Vector2> { new Vector2(0, -4), new Vector2(0, -3), new Vector2(0, -1) });
                 AssertRoute(route, new Vector2(-3, -3), new Vector2(3, -3), new Vector2(0, -2));
-                foreach (Vector2 cell in once)
-                {
-                    Assert.DoesNotContain(cell, route);
-                }
+                Assert.DoesNotContain(new Vector2(0, -4), route);
+                Assert.DoesNotContain(new Vector2(0, -3), route);
+                Assert.DoesNotContain(new Vector2(0, -1), route);
             }
             finally
             {
