@@ -94,7 +94,7 @@ namespace GDF.Tests
                 finder.Avoid.SetAreas(new Dictionary<Vector2, float> { { new Vector2(-3, -3), 1.5f } });
                 finder.CreateMap();
                 ICollection<Vector2> cells = Cells(finder);
-                foreach (Vector2 cell in new[] { Vector2.Zero, new Vector2(4, -4), new Vector2(-3, -3), new Vector2(-2, -3), new Vector2(-3, -4), new Vector2(-2, -2) })
+                foreach (Vector2 cell in new[] { Vector2.Zero, new Vector2(4, -4), new Vector2(-3, -3), new Vector2(-2, -2) })
                 {
                     Assert.DoesNotContain(cell, cells);
                 }

@@ -34,11 +34,11 @@ namespace Urho
         /// <summary>Window height in pixels.</summary>
         public int Height { get; set; }
         /// <summary>Windowed rather than full screen.</summary>
-        public bool WindowedMode { get; set; } = true;
+        public bool WindowedMode { get; set; }
         /// <summary>Whether the window can be resized.</summary>
         public bool ResizableWindow { get; set; }
         /// <summary>Multisampling (anti-aliasing) sample count.</summary>
-        public int Multisampling { get; set; } = 1;
+        public int Multisampling { get; set; }
     }
 
     /// <summary>
@@ -69,7 +69,6 @@ namespace Urho
         /// <summary>Creates the application and its subsystems from the options.</summary>
         protected Application(ApplicationOptions options)
         {
-            Options = options;
             Context = new Context { Application = this };
             Engine = new Engine();
             Renderer = new Renderer();
@@ -79,8 +78,6 @@ namespace Urho
             ResourceCache = new ResourceCache(options.ResourcePaths ?? new string[0]);
         }
 
-        /// <summary>The options given to the constructor.</summary>
-        public ApplicationOptions Options { get; private set; }
         /// <summary>The engine context.</summary>
         public Context Context { get; private set; }
         /// <summary>The engine subsystem (frame rate limit).</summary>
@@ -157,8 +154,6 @@ namespace Urho
     {
         /// <summary>16-bit shadow map without filtering.</summary>
         Simple16Bit,
-        /// <summary>16-bit shadow map with percentage-closer filtering.</summary>
-        Pcf16Bit,
         /// <summary>Blurred variance shadow maps.</summary>
         BlurVsm
     }
@@ -171,25 +166,18 @@ namespace Urho
         readonly Dictionary<uint, Viewport> viewports = new Dictionary<uint, Viewport>();
 
         /// <summary>Whether shadows are drawn.</summary>
-        public bool DrawShadows { get; set; } = true;
+        public bool DrawShadows { get; set; }
         /// <summary>Shadow map filtering.</summary>
-        public ShadowQuality ShadowQuality { get; set; } = ShadowQuality.Pcf16Bit;
+        public ShadowQuality ShadowQuality { get; set; }
         /// <summary>Shadow map size in pixels.</summary>
-        public int ShadowMapSize { get; set; } = 1024;
+        public int ShadowMapSize { get; set; }
         /// <summary>Material quality level (0 low, 1 medium, 2 high, 15 maximum).</summary>
-        public int MaterialQuality { get; set; } = 2;
+        public int MaterialQuality { get; set; }
 
         /// <summary>Sets the viewport at an index.</summary>
         public void SetViewport(uint index, Viewport viewport)
         {
             viewports[index] = viewport;
-        }
-
-        /// <summary>The viewport at an index, or null.</summary>
-        public Viewport GetViewport(uint index)
-        {
-            viewports.TryGetValue(index, out Viewport v);
-            return v;
         }
     }
 
@@ -240,9 +228,6 @@ namespace Urho
     {
         readonly List<string> appended = new List<string>();
 
-        /// <summary>The render path files appended so far.</summary>
-        public IList<string> AppendedFiles { get { return appended.AsReadOnly(); } }
-
         /// <summary>Appends the commands of a render path file.</summary>
         public bool Append(string file)
         {
@@ -259,19 +244,13 @@ namespace Urho
         /// <summary>Creates a viewport; a null render path gives a new default one.</summary>
         public Viewport(Context context, Scene scene, Camera camera, RenderPath renderPath)
         {
-            Scene = scene;
-            Camera = camera;
             RenderPath = renderPath ?? new RenderPath();
         }
 
-        /// <summary>The scene shown.</summary>
-        public Scene Scene { get; set; }
-        /// <summary>The camera looked through.</summary>
-        public Camera Camera { get; set; }
         /// <summary>The render path.</summary>
         public RenderPath RenderPath { get; set; }
         /// <summary>The background colour.</summary>
-        public Color ClearColor { get; private set; } = Color.Black;
+        public Color ClearColor { get; private set; }
 
         /// <summary>Sets the background colour.</summary>
         public void SetClearColor(Color color)
@@ -285,14 +264,6 @@ namespace Urho
     /// </summary>
     public enum LogLevel
     {
-        /// <summary>Debug messages and up.</summary>
-        Debug,
-        /// <summary>Informational messages and up.</summary>
-        Info,
-        /// <summary>Warnings and errors.</summary>
-        Warning,
-        /// <summary>Errors only.</summary>
-        Error,
         /// <summary>Nothing.</summary>
         None
     }
@@ -303,6 +274,6 @@ namespace Urho
     public partial class Log
     {
         /// <summary>The lowest level that is written.</summary>
-        public LogLevel LogLevel { get; set; } = LogLevel.Info;
+        public LogLevel LogLevel { get; set; }
     }
 }

@@ -19,11 +19,7 @@ namespace Urho
     public enum LightType
     {
         /// <summary>Parallel light from a direction.</summary>
-        Directional,
-        /// <summary>Spot light.</summary>
-        Spot,
-        /// <summary>Light from a point in all directions.</summary>
-        Point
+        Directional
     }
 
     /// <summary>
@@ -69,7 +65,7 @@ namespace Urho
         public float NormalOffset;
 
         /// <summary>Creates bias parameters.</summary>
-        public BiasParameters(float constantBias, float slopeScaledBias, float normalOffset = 0f)
+        public BiasParameters(float constantBias, float slopeScaledBias, float normalOffset)
         {
             ConstantBias = constantBias;
             SlopeScaledBias = slopeScaledBias;
@@ -92,9 +88,9 @@ namespace Urho
     public partial class Light : Drawable
     {
         /// <summary>Kind of light.</summary>
-        public LightType LightType { get; set; } = LightType.Point;
+        public LightType LightType { get; set; }
         /// <summary>Range of a point or spot light.</summary>
-        public float Range { get; set; } = 10f;
+        public float Range { get; set; }
         /// <summary>Brightness multiplier.</summary>
         public float Brightness { get; set; } = 1f;
         /// <summary>Light colour.</summary>
@@ -102,9 +98,9 @@ namespace Urho
         /// <summary>Darkness of the shadows, 0 (black) to 1 (none).</summary>
         public float ShadowIntensity { get; set; }
         /// <summary>Shadow cascade splits.</summary>
-        public CascadeParameters ShadowCascade { get; set; } = new CascadeParameters(1000f, 0f, 0f, 0f, 0.8f);
+        public CascadeParameters ShadowCascade { get; set; }
         /// <summary>Shadow depth bias.</summary>
-        public BiasParameters ShadowBias { get; set; } = new BiasParameters(0.0002f, 0.5f);
+        public BiasParameters ShadowBias { get; set; }
     }
 
     /// <summary>
@@ -117,11 +113,11 @@ namespace Urho
         /// <summary>Ambient light colour.</summary>
         public Color AmbientColor { get; set; } = new Color(0.1f, 0.1f, 0.1f);
         /// <summary>Fog colour.</summary>
-        public Color FogColor { get; set; } = Color.Black;
+        public Color FogColor { get; set; }
         /// <summary>Distance where the fog starts.</summary>
-        public float FogStart { get; set; } = 250f;
+        public float FogStart { get; set; }
         /// <summary>Distance where the fog is full.</summary>
-        public float FogEnd { get; set; } = 1000f;
+        public float FogEnd { get; set; }
         /// <summary>The zone's region in its node's space.</summary>
         public BoundingBox BoundingBox { get { return boundingBox; } }
 

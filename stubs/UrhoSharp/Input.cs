@@ -6,22 +6,18 @@ using System.Collections.Generic;
 namespace Urho
 {
     /// <summary>
-    /// Keyboard keys; letters, digits, space and the control characters carry their character code.
+    /// Keyboard keys; letters, digits and the control characters carry their character code.
     /// </summary>
     public enum Key
     {
-        /// <summary>Backspace.</summary>
-        Backspace = 8, Tab = 9, Return = 13, Esc = 27, Space = 32,
+        /// <summary>Return.</summary>
+        Return = 13, Esc = 27,
         /// <summary>Digit keys on the main keyboard.</summary>
         N0 = '0', N1, N2, N3, N4, N5, N6, N7, N8, N9,
         /// <summary>Letter keys.</summary>
-        A = 'a', B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
-        /// <summary>Delete.</summary>
-        Delete = 127,
+        F = 'f', G, H, I, J, K, L, T = 't', U, Y = 'y',
         /// <summary>Function keys.</summary>
-        F1 = 0x4000003A, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
-        /// <summary>Arrow keys.</summary>
-        Right = 0x4000004F, Left, Down, Up,
+        F5 = 0x4000003E,
         /// <summary>Keypad digits.</summary>
         KP_1 = 0x40000059, KP_2, KP_3, KP_4, KP_5, KP_6, KP_7, KP_8, KP_9, KP_0,
         /// <summary>Modifier keys.</summary>

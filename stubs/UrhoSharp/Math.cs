@@ -332,15 +332,12 @@ namespace Urho
     /// </summary>
     public partial struct BoundingBox
     {
-        /// <summary>Minimum corner.</summary>
-        public Vector3 Min;
         /// <summary>Maximum corner.</summary>
         public Vector3 Max;
 
         /// <summary>Creates a box from its corners.</summary>
         public BoundingBox(Vector3 min, Vector3 max)
         {
-            Min = min;
             Max = max;
         }
     }

@@ -43,11 +43,7 @@ namespace Urho
     public enum CullMode
     {
         /// <summary>No culling: both sides are drawn.</summary>
-        None,
-        /// <summary>Counter-clockwise faces are culled.</summary>
-        Ccw,
-        /// <summary>Clockwise faces are culled.</summary>
-        Cw
+        None
     }
 
     /// <summary>
@@ -59,13 +55,9 @@ namespace Urho
         readonly Dictionary<string, Vector4> shaderParameters = new Dictionary<string, Vector4>();
 
         /// <summary>Face culling mode.</summary>
-        public CullMode CullMode { get; set; } = CullMode.Ccw;
+        public CullMode CullMode { get; set; }
         /// <summary>The diffuse image, or null.</summary>
         public Image DiffuseImage { get; private set; }
-        /// <summary>UV offset set by SetUVTransform.</summary>
-        public Vector2 UVOffset { get; private set; }
-        /// <summary>UV rotation in degrees set by SetUVTransform.</summary>
-        public float UVRotation { get; private set; }
         /// <summary>UV repeat set by SetUVTransform.</summary>
         public Vector2 UVRepeat { get; private set; } = new Vector2(1, 1);
         /// <summary>Whether the engine freed the material; the stand-in never frees one.</summary>
@@ -117,8 +109,6 @@ namespace Urho
         /// <summary>Sets the texture coordinate offset, rotation (degrees) and repeat.</summary>
         public void SetUVTransform(Vector2 offset, float rotation, Vector2 repeat)
         {
-            UVOffset = offset;
-            UVRotation = rotation;
             UVRepeat = repeat;
         }
     }

@@ -27,7 +27,7 @@ namespace Urho
     }
 
     /// <summary>
-    /// A scene node: a name and id, a transform relative to its parent, children and components.
+    /// A scene node: a transform relative to its parent, children and components.
     /// </summary>
     public partial class Node
     {
@@ -36,19 +36,13 @@ namespace Urho
         Vector3 position = Vector3.Zero;
         Quaternion rotation = Quaternion.Identity;
         Vector3 scale = Vector3.One;
-        static uint lastId;
 
         /// <summary>Creates a node that is not in a scene yet.</summary>
         internal Node()
         {
-            ID = ++lastId;
             Enabled = true;
         }
 
-        /// <summary>Node id; unique unless given explicitly.</summary>
-        public uint ID { get; private set; }
-        /// <summary>Node name.</summary>
-        public string Name { get; set; } = "";
         /// <summary>Whether the node is enabled.</summary>
         public bool Enabled { get; set; }
         /// <summary>True after Remove, or after the removal of an ancestor.</summary>
@@ -57,8 +51,6 @@ namespace Urho
         public Node Parent { get; private set; }
         /// <summary>The scene at the root of this node's tree, or null.</summary>
         public Scene Scene { get { return Parent == null ? this as Scene : Parent.Scene; } }
-        /// <summary>The child nodes in creation order.</summary>
-        public IList<Node> Children { get { return children.AsReadOnly(); } }
         /// <summary>The components in creation order.</summary>
         public IList<Component> Components { get { return components.AsReadOnly(); } }
 
@@ -66,8 +58,6 @@ namespace Urho
         public Vector3 Position { get { return position; } set { position = value; } }
         /// <summary>Rotation relative to the parent.</summary>
         public Quaternion Rotation { get { return rotation; } set { rotation = value; } }
-        /// <summary>Scale relative to the parent.</summary>
-        public Vector3 Scale { get { return scale; } set { scale = value; } }
         /// <summary>Local forward direction (local +Z rotated by Rotation).</summary>
         public Vector3 Direction { get { return rotation * Vector3.UnitZ; } }
 
@@ -96,9 +86,6 @@ namespace Urho
             get { return frame == null ? scale : frame.WorldScale * scale; }
         }
 
-        /// <summary>Forward direction in the world.</summary>
-        public Vector3 WorldDirection { get { return WorldRotation * Vector3.UnitZ; } }
-
         /// <summary>Turns the node so that its local +Z points along direction in parent space.</summary>
         public void SetDirection(Vector3 direction)
         {
@@ -121,15 +108,14 @@ namespace Urho
         /// <summary>Creates a child node.</summary>
         public Node CreateChild(string name = "", CreateMode mode = CreateMode.Replicated, uint id = 0, bool temporary = false)
         {
-            Node child = new Node { Name = name ?? "" };
-            if (id != 0) child.ID = id;
+            Node child = new Node();
             child.Parent = this;
             children.Add(child);
             return child;
         }
 
         /// <summary>Creates an unnamed child node with the given id.</summary>
-        public Node CreateChild(uint id, CreateMode mode, bool temporary = false)
+        public Node CreateChild(uint id, CreateMode mode, bool temporary)
         {
             return CreateChild("", mode, id, temporary);
         }
