@@ -159,9 +159,30 @@ namespace GDF.Tests
 
         static byte TypeId(Type type) { return Game.CurrentRoomMultiplay.GetAssemblyTypeId(type); }
 
+        /// <summary>
+        /// Each network test starts clean whatever ran before: what an earlier test left of RoomTCP's
+        /// connection, RoomUDP's socket, the static player list and the lobby name is closed and
+        /// emptied, and the id counter holds no player's block, so only the test's own connection
+        /// can set it.
+        /// </summary>
+        static void Fresh()
+        {
+            const BindingFlags statics = BindingFlags.NonPublic | BindingFlags.Static;
+            ((TcpListener)typeof(RoomTCP).GetField("tcpListener", statics).GetValue(null))?.Stop();
+            ((ClientTCP)typeof(RoomTCP).GetField("localClient", statics).GetValue(null))?.Close();
+            ((Socket)typeof(RoomUDP).GetField("udpSocket", statics).GetValue(null))?.Close();
+            foreach (string name in new[] { "tcpListener", "localClient", "acceptTcpClientsTask", "lobbyServerName" }) typeof(RoomTCP).GetField(name, statics).SetValue(null, null);
+            FieldInfo clients = typeof(RoomMultiplay).GetField("gdf_NetworkClients", statics);
+            foreach (ClientMultiplay client in ((SortedList<byte, ClientMultiplay>)clients.GetValue(null)).Values) client.Close();
+            clients.SetValue(null, new SortedList<byte, ClientMultiplay>());
+            RoomTCP.AcceptNewClients = true;
+            Game.gdf_InstanceIdCounter = 0;
+        }
+
         /// <summary>A host on port with the test joined as player 101.</summary>
         static TcpRoom Host(int port, out TcpClient peer)
         {
+            Fresh();
             TcpRoom room = Harness.Start<TcpRoom>();
             Assert.True(room.InitNetworking_host(port));
             peer = new TcpClient("127.0.0.1", port);
@@ -395,6 +416,7 @@ namespace GDF.Tests
         public void TcpPlayerJoinsFromLobby()
         {
             string key = "t5-" + Guid.NewGuid().ToString("N");
+            Fresh();
             lobbyHost = new TcpListener(IPAddress.Loopback, 47656);
             lobbyHost.Start();
             TcpRoom room = Harness.Start<TcpRoom>();
@@ -459,11 +481,12 @@ namespace GDF.Tests
         /// <summary>A RoomUDP on 10.77.0.1 with the test as player 2 on 10.77.0.2; checks the room's request.</summary>
         static UdpRoom StartUdp(out UdpClient peer)
         {
+            Fresh();
+            peer = new UdpClient(new IPEndPoint(IPAddress.Parse("10.77.0.2"), 47658));
             udpSettings = new object[] { Game.Settings.UDP.HostNetwork, Game.Settings.UDP.BroadcastAddress, Game.Settings.UDP.Port };
             Game.Settings.UDP.HostNetwork = "10.77.0.1";
             Game.Settings.UDP.BroadcastAddress = "10.77.0.2";
             Game.Settings.UDP.Port = 47658;
-            peer = new UdpClient(new IPEndPoint(IPAddress.Parse("10.77.0.2"), 47658));
             UdpRoom room = null;
             try
             {

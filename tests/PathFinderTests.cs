@@ -165,8 +165,12 @@ namespace GDF.Tests
                 AssertRoute(finder.CreateRoute(new Vector2(-3, 2), new Vector2(3, 2)), new Vector2(-3, 2), new Vector2(3, 2), new Vector2(0, 2));
 
                 Harness.Room.InstanceCreate(0, 0.5f, -2, typeof(instance_box));
-                finder.RecreateMapPartAsync(new Vector2(0, -2), new Vector2(0, -2));
-                Assert.True(finder.MapCreationInProgress);
+                // Holding the queue's lock keeps the worker from taking the part before the check.
+                lock (typeof(PathFinder).GetField("lockObject_mapPartsToRecreate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(finder))
+                {
+                    finder.RecreateMapPartAsync(new Vector2(0, -2), new Vector2(0, -2));
+                    Assert.True(finder.MapCreationInProgress);
+                }
                 Wait(finder, -1);
                 AssertRoute(finder.CreateRoute(new Vector2(-3, -2), new Vector2(3, -2)), new Vector2(-3, -2), new Vector2(3, -2), new Vector2(0, -2));
 
