@@ -47,14 +47,16 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// Runs frames as Application.Run does: OnUpdate, then the frame's input is cleared.
+        /// Runs frames as Application.Run does: the engine's time step is set, OnUpdate runs, then
+        /// the frame's input is cleared.
         /// </summary>
-        public static void Step(int frames = 1)
+        public static void Step(int frames = 1, float timeStep = 1f / 60)
         {
             MethodInfo onUpdate = typeof(Window).GetMethod("OnUpdate", Any);
             for (int i = 0; i < frames; i++)
             {
-                onUpdate.Invoke(Window, new object[] { 1f / 60 });
+                typeof(Time).GetProperty("TimeStep").SetValue(Window.Time, timeStep);
+                onUpdate.Invoke(Window, new object[] { timeStep });
                 Input.EndFrame();
             }
         }

@@ -208,14 +208,14 @@ namespace GDF.Tests
             Assert.True(Methods.HighscoreOnline_InsertNew(game, "1", 50, 30, "Ann"));
             Assert.True(Methods.HighscoreOnline_InsertNew(game, "1", 80, 20, "Bob"));
             Assert.True(Methods.HighscoreOnline_InsertNew(game, "1", 80, 10, "O'Neil"));
-            Assert.True(Methods.HighscoreOnline_InsertNew(game, "2", 99, 5, "Cy"));
+            Assert.True(Methods.HighscoreOnline_InsertNew(game, "2", 99, 5, @"C:\Temp"));
             List<Highscore> top = Methods.HighscoreOnline_GetRecords(game, "1", 2);
             Assert.Equal(2, top.Count);
             Assert.Equal("O'Neil 10 Bob", top[0].Spelernaam + " " + top[0].Tijdsduur + " " + top[1].Spelernaam);
             List<Highscore> all = Methods.HighscoreOnline_GetRecords(game);
             Assert.Equal(3, all.Count);
             Assert.Equal(game + " 1 Ann 50", all[2].Spelnaam + " " + all[2].Level + " " + all[2].Spelernaam + " " + all[2].Score);
-            Assert.Equal("Cy", Methods.HighscoreOnline_GetRecords(game, "2")[0].Spelernaam);
+            Assert.Equal(@"C:\Temp", Methods.HighscoreOnline_GetRecords(game, "2")[0].Spelernaam);
         }
 
         /// <summary>J19 as a game uses it: a host starts, a player joins, and each one's instance appears on the other.</summary>
@@ -295,6 +295,8 @@ namespace GDF.Tests
                 Pump("Update 1010000000 9 4.5 abc True");
                 ((NetUnit)room.GetInstance(1010000000)).SendMessageToMaster(6, (short)3);
                 Assert.Equal(Msg(100, 20, 101, 1010000000u, 6, Enums.NetworkMessageValueType.Int16, (short)3), Next(peer, 20));
+                ((NetUnit)room.GetInstance(1010000000)).SendMessageToMaster(7, true);
+                Assert.Equal(Msg(100, 20, 101, 1010000000u, 7, Enums.NetworkMessageValueType.Bool, true), Next(peer, 20));
                 Send(peer, Msg(101, 11, typeof(NetUnit), 1010000000u, 5.5f, typeof(NetUnit)));
                 Pump("Destruction 1010000000 9 5.5 abc True NetUnit");
                 Pump("destroyed 1010000000");
@@ -302,8 +304,13 @@ namespace GDF.Tests
 
                 room.SendMessageToRoom(9, 2.5f);
                 Assert.Equal(Msg(100, 21, 101, 9, Enums.NetworkMessageValueType.Single, 2.5f), Next(peer, 21));
+                room.SendMessageToRoom(9, true);
+                Assert.Equal(Msg(100, 21, 101, 9, Enums.NetworkMessageValueType.Bool, true), Next(peer, 21));
                 room.SendMessageToRoom(100, 10, true);
                 Pump("room 100 10 True");
+                Send(peer, Msg(101, 21, 100, 11, Enums.NetworkMessageValueType.String, "hello"));
+                Pump("room 101 11 hello");
+                lock (log) { Assert.Contains("room 101 11 hello", log); }
                 string error = "";
                 try { room.SendMessageToRoom(101, 1, 2.0); }
                 catch (Exception ex) { error = ex.Message; }

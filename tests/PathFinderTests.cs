@@ -52,7 +52,7 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>J15 as a game uses it: map and route in the background, around an avoided type.</summary>
+        /// <summary>J15 as a game uses it: map and route in the background, around an avoided type; a route asked before the map waits for it.</summary>
         [Fact]
         public void RouteInBackgroundGoesAroundAvoidedType()
         {
@@ -60,10 +60,11 @@ namespace GDF.Tests
             try
             {
                 finder.Avoid.SetTypes(new List<Type> { typeof(instance_block) });
+                int id = finder.CreateRouteAsync(new Vector2(-3, 0), new Vector2(3, 0));
+                Thread.Sleep(50);
+                Assert.Equal(Enums.PathFinderStatus.Busy, finder.GetRouteStatus(id));
                 finder.CreateMapAsync();
                 Assert.True(finder.MapCreationInProgress);
-                Wait(finder, -1);
-                int id = finder.CreateRouteAsync(new Vector2(-3, 0), new Vector2(3, 0));
                 Wait(finder, id);
                 Assert.Equal(Enums.PathFinderStatus.Completed, finder.GetRouteStatus(id));
                 AssertRoute(finder.GetCreatedRoute(id), new Vector2(-3, 0), new Vector2(3, 0), Vector2.Zero);

@@ -88,6 +88,10 @@ namespace GDF.Tests
             Assert.Equal(1, room.InstanceCount());
             Harness.Step(2);
             Assert.Equal(2, room.FrameCount);
+            Harness.Step(28);
+            Assert.InRange(room.FPS, 59, 60);
+            Harness.Step(30, 1f / 30);
+            Assert.InRange(room.FPS, 29, 30);
         }
 
         /// <summary>

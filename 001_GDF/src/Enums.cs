@@ -58,9 +58,10 @@ namespace GDF
         public enum NetworkMessageTime { Direct, AfterInterval }
 
         /// <summary>
-        /// Value types a network message can carry; the names are the .NET type names.
+        /// Value types a network message can carry; the names are the .NET type names (Bool is
+        /// also named Boolean, a bool's type name).
         /// </summary>
-        public enum NetworkMessageValueType : byte { Bool, Byte, Int16, Single, String, UInt32, Int32 }
+        public enum NetworkMessageValueType : byte { Bool, Byte, Int16, Single, String, UInt32, Int32, Boolean = Bool }
 
         /// <summary>
         /// Message kinds in the second byte of a message; they share one byte space with

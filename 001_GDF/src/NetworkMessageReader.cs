@@ -136,7 +136,7 @@ namespace GDF
             }
             else if (valueType == Enums.NetworkMessageValueType.String)
             {
-                return PopString();
+                return PopString().TrimEnd();
             }
             else if (valueType == Enums.NetworkMessageValueType.UInt32)
             {

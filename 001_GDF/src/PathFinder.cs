@@ -487,9 +487,10 @@ namespace GDF
                 List<Vector2> start = null;
                 List<Vector2> pointsToAvoidAdditionally = null;
 
+                // A route waits in the queue until a map is complete.
                 lock(lockObject_routesToCreate)
                 {
-                    if (routesToCreate.Count > 0)
+                    if (routesToCreate.Count > 0 && mapCompleted)
                     {
                         idToCreate = routesToCreate.ElementAt(0).Key;
                         start = routesToCreate.ElementAt(0).Value[0];

@@ -409,6 +409,8 @@ namespace GDF
             // Updated after clamping, so the drawn position always lies inside the UI area.
             cursor.gdf_Update();
 
+            // The frame's sample: 1 / the engine's time step (infinite for a zero step).
+            fpsCounter[frameCount % 30] = 1 / Game.gdf_Window.Time.TimeStep;
             frameCount++;
             // FPS is recomputed only on every 30th frame, from the 30 samples in fpsCounter, and
             // keeps its value in between. Infinite samples are left out of the sum while the

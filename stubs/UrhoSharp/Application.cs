@@ -75,6 +75,7 @@ namespace Urho
             Graphics = new Graphics(options.Width, options.Height);
             Input = new Input();
             Log = new Log();
+            Time = new Time();
             ResourceCache = new ResourceCache(options.ResourcePaths ?? new string[0]);
         }
 
@@ -92,6 +93,8 @@ namespace Urho
         public Log Log { get; private set; }
         /// <summary>The resource cache.</summary>
         public ResourceCache ResourceCache { get; private set; }
+        /// <summary>The time subsystem (the frame's time step).</summary>
+        public Time Time { get; private set; }
 
         /// <summary>Called once by Run before the first frame.</summary>
         protected virtual void Start()
@@ -123,6 +126,7 @@ namespace Urho
                 double now = clock.Elapsed.TotalSeconds;
                 float timeStep = (float)(now - last);
                 last = now;
+                Time.TimeStep = timeStep;
                 try
                 {
                     OnUpdate(timeStep);
@@ -145,6 +149,15 @@ namespace Urho
     {
         /// <summary>Frame rate limit; 0 is unlimited.</summary>
         public int MaxFps { get; set; } = 200;
+    }
+
+    /// <summary>
+    /// The time subsystem: the current frame's time step.
+    /// </summary>
+    public partial class Time
+    {
+        /// <summary>Seconds since the previous frame, as Run passes them to OnUpdate.</summary>
+        public float TimeStep { get; internal set; }
     }
 
     /// <summary>

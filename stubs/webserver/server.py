@@ -9,6 +9,7 @@
 import argparse
 import base64
 import json
+import re
 import sqlite3
 import threading
 from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
@@ -30,10 +31,15 @@ def params(query):
     return result
 
 
+def mysql_literals(sql):
+    """The statement as the MySQL server reads it: in a string literal a doubled backslash is one."""
+    return re.sub(r"'(?:[^'\\]|''|\\.)*'", lambda m: m.group(0).replace("\\\\", "\\"), sql)
+
+
 def execute_query(p, ip):
     with lock:
         try:
-            db.execute(p["query"])
+            db.execute(mysql_literals(p["query"]))
             db.commit()
         except sqlite3.Error as e:
             db.rollback()
@@ -44,7 +50,7 @@ def execute_query(p, ip):
 def read_query(p, ip):
     with lock:
         try:
-            cursor = db.execute(p["query"])
+            cursor = db.execute(mysql_literals(p["query"]))
         except sqlite3.Error as e:
             return "fout: " + str(e)
         names = [c[0] for c in cursor.description or []]
