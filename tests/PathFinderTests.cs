@@ -52,7 +52,7 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>J15 as a game uses it: map and route in the background, around an avoided type; a route asked before the map waits for it.</summary>
+        /// <summary>J15 as a game uses it: map and route in the background, around an avoided type; a route asked before the map waits for it, one asked during map requests does not end the worker.</summary>
         [Fact]
         public void RouteInBackgroundGoesAroundAvoidedType()
         {
@@ -68,6 +68,18 @@ namespace GDF.Tests
                 Wait(finder, id);
                 Assert.Equal(Enums.PathFinderStatus.Completed, finder.GetRouteStatus(id));
                 AssertRoute(finder.GetCreatedRoute(id), new Vector2(-3, 0), new Vector2(3, 0), Vector2.Zero);
+
+                // A route asked while new background maps are asked again and again is built on a complete map
+                // (the worker thread used to throw when a CreateMapAsync call fell between its two checks).
+                for (int i = 0; i < 100; i++)
+                {
+                    id = finder.CreateRouteAsync(new Vector2(-3, 0), new Vector2(3, 0));
+                    for (Stopwatch watch = Stopwatch.StartNew(); finder.GetRouteStatus(id) == Enums.PathFinderStatus.Busy && watch.ElapsedMilliseconds < 5000; )
+                    {
+                        finder.CreateMapAsync();
+                    }
+                    Assert.Equal(Enums.PathFinderStatus.Completed, finder.GetRouteStatus(id));
+                }
             }
             finally
             {

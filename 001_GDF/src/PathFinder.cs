@@ -13,7 +13,7 @@ namespace GDF
     /// </summary>
     public class PathFinder
     {
-        public bool MapCreated => mapCompleted;
+        public bool MapCreated => mapCompleted && !triggerMapCreation;
 
         /// <summary>
         /// True while a full rebuild is queued or running, or while any partial rebuild is queued
@@ -208,7 +208,6 @@ namespace GDF
         /// </summary>
         public void CreateMapAsync()
         {
-            mapCompleted = false;
             triggerMapCreation = true;
         }
 
