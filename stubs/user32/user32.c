@@ -23,12 +23,13 @@ typedef struct
 } DEVMODE;
 
 /* Fills the width and height of mode modeNum of the default screen; returns 0 past the last
- * mode (and for the negative "current"/"registry" numbers, which no caller uses). */
+ * mode, for the negative "current"/"registry" numbers (which no caller uses), and when dmSize
+ * does not hold the structure's size, as the call requires. */
 int EnumDisplaySettings(const char *deviceName, int modeNum, DEVMODE *devMode)
 {
     (void)deviceName;
     Display *display = XOpenDisplay(NULL);
-    if (display == NULL || modeNum < 0)
+    if (display == NULL || modeNum < 0 || devMode->dmSize != sizeof(DEVMODE))
     {
         if (display != NULL)
             XCloseDisplay(display);

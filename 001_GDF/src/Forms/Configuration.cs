@@ -118,6 +118,8 @@ namespace GDF.Forms
         private SortedDictionary<int, IntVector2> getResolutions()
         {
             DEVMODE vDevMode = new DEVMODE();
+            // The call requires the structure's size in dmSize.
+            vDevMode.dmSize = (short)Marshal.SizeOf(typeof(DEVMODE));
 
             int i = 0;
             var resolutions = new SortedDictionary<int, IntVector2>();
