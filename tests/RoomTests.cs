@@ -141,6 +141,12 @@ namespace GDF.Tests
             Assert.True(b.gdf_Node_Mesh.IsDeleted);
             Assert.Equal(new[] { "start", "room 1" }, log.ToArray());
             Assert.Equal(1, Game.CurrentRoom.InstanceCount());
+
+            // Restart ends the room once, though the switch it queues deletes the old room too.
+            Game.CurrentRoom.Restart();
+            Harness.Step();
+            Assert.IsType<OtherRoom>(Game.CurrentRoom);
+            Assert.Equal(2, roomEnds);
         }
 
         /// <summary>

@@ -200,10 +200,12 @@ namespace GDF
         /// <summary>
         /// Teardown order: the room is marked deleted first, then instances are destroyed without
         /// their OnDestroy callbacks and purged. After that come the 2D elements and the cursor,
-        /// and finally the engine and user end hooks.
+        /// and finally the engine and user end hooks. A room that is already deleted is left as it
+        /// is.
         /// </summary>
         private static void roomDelete(Room room)
         {
+            if (room.gdf_IsDeleted) return;
             room.gdf_IsDeleted = true;
             foreach (var instance in room.GetInstances())
             {
@@ -220,8 +222,8 @@ namespace GDF
         }
         public static void RoomRestart()
         {
-            // The room is deleted here and again by gdf_SwitchRooms before its replacement is
-            // created, because GotoRoom only queues the switch.
+            // The room is deleted here; gdf_SwitchRooms, which GotoRoom queues, then only creates
+            // its replacement.
             roomDelete(currentRoom);
             GotoRoom(currentRoom.GetType());
         }
