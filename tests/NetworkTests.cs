@@ -519,7 +519,7 @@ namespace GDF.Tests
             Game.Settings.UDP.Port = (int)udpSettings[2];
         }
 
-        /// <summary>J20 as a game uses it: a request is answered, instances, sync and messages cross by UDP, closing says goodbye.</summary>
+        /// <summary>J20 as a game uses it: a request is answered, instances (also of player 12 on 10.77.1.12), sync and messages cross by UDP, closing says goodbye.</summary>
         [Fact]
         public void UdpPeersExchangeInstancesSyncAndMessages()
         {
@@ -538,6 +538,14 @@ namespace GDF.Tests
                 Send(peer, Made(2, 20000000));
                 Pump("Creation 20000000 9 0.5");
                 Assert.False(((NetUnit)room.GetInstance(20000000)).IsMaster);
+                // Player 12's ids begin with this room's id 1, but lie in 12's block.
+                using (UdpClient twelve = new UdpClient(new IPEndPoint(IPAddress.Parse("10.77.1.12"), 47658)))
+                {
+                    Send(twelve, Made(12, 120000000));
+                    Pump("Creation 120000000 9 0.5");
+                }
+                NetUnit other = (NetUnit)room.GetInstance(120000000);
+                Assert.Equal(new object[] { false, (byte)12 }, new object[] { other.IsMaster, other.OwnerNetworkId });
                 Send(peer, Msg(2, 21, 1, 7, Enums.NetworkMessageValueType.Int32, 42L));
                 Pump("room 2 7 42");
                 Send(peer, Msg(2, 20, 1, unit.Id, 5, Enums.NetworkMessageValueType.Byte, 77));

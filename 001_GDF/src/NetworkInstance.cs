@@ -109,8 +109,8 @@ namespace GDF
 
             Instance = (InstanceMultiplay)Game.CurrentRoom.InstanceCreate(newNetworkId, new Urho.Vector3(instanceX, instanceY, instanceZ), instanceType);
 
-            // als het NetworkId begint met het id van LocalMultiplay, dan is het erin gemaakt door het lokale apparaat, dus is het object hier altijd een Master
-            if (newNetworkId.ToString().StartsWith(Game.CurrentRoomMultiplay.LocalNetworkId.ToString()))
+            // als het NetworkId in het id-blok van LocalMultiplay ligt (NetworkId * 10000000), dan is het erin gemaakt door het lokale apparaat, dus is het object hier altijd een Master
+            if (newNetworkId / 10000000 == Game.CurrentRoomMultiplay.LocalNetworkId)
             {
                 Instance.IsMaster = true;
                 ExistsOnNetwork = true; // dit object komt van deze client, dus bestaat op het netwerk

@@ -104,7 +104,7 @@ namespace GDF
             if (instance.GetType().IsSubclassOf(typeof(InstanceMultiplay)))
             {
                 InstanceMultiplay instanceMultiplay = (InstanceMultiplay)instance;
-                instanceMultiplay.IsMaster = id.ToString().StartsWith(LocalNetworkId.ToString());
+                instanceMultiplay.IsMaster = id / 10000000 == LocalNetworkId;
             }
 
             // Voeg toe aan instances lijst
