@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using GDF;
 using GDF_start;
 using Urho;
@@ -52,7 +53,7 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>J15 as a game uses it: map and route in the background, around an avoided type; a route asked before the map waits for it, one asked during map requests does not end the worker.</summary>
+        /// <summary>J15 as a game uses it: map and route in the background, around an avoided type; a route asked before the map waits for it, one asked during map requests does not end the worker; routes asked at once get their own ids.</summary>
         [Fact]
         public void RouteInBackgroundGoesAroundAvoidedType()
         {
@@ -80,6 +81,21 @@ namespace GDF.Tests
                     }
                     Assert.Equal(Enums.PathFinderStatus.Completed, finder.GetRouteStatus(id));
                 }
+
+                // Two threads asking at once get ids of their own.
+                HashSet<int> ids = new HashSet<int>();
+                Barrier together = new Barrier(2);
+                Func<int[]> ask = () =>
+                {
+                    int[] asked = new int[200000];
+                    together.SignalAndWait();
+                    for (int i = 0; i < asked.Length; i++) asked[i] = finder.CreateRouteAsync(Vector2.Zero, Vector2.Zero);
+                    return asked;
+                };
+                Task<int[]> one = Task.Run(ask), two = Task.Run(ask);
+                ids.UnionWith(one.Result);
+                ids.UnionWith(two.Result);
+                Assert.Equal(400000, ids.Count);
             }
             finally
             {
@@ -164,7 +180,7 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>Parts rebuilt at once or in the background block new obstacles; points avoided once are gone around.</summary>
+        /// <summary>Parts rebuilt at once or in the background block new obstacles and open cells again; points avoided once are gone around.</summary>
         [Fact]
         public void RebuiltPartsAndOnceAvoidedPointsAreGoneAround()
         {
@@ -173,7 +189,7 @@ namespace GDF.Tests
             {
                 finder.Avoid.SetTypes(new List<Type> { typeof(instance_box) });
                 finder.CreateMap();
-                Harness.Room.InstanceCreate(0, 0.5f, 2, typeof(instance_box));
+                Instance wall = Harness.Room.InstanceCreate(0, 0.5f, 2, typeof(instance_box));
                 finder.RecreateMapPart(new Vector2(-1, 1), new Vector2(1, 3));
                 AssertRoute(finder.CreateRoute(new Vector2(-3, 2), new Vector2(3, 2)), new Vector2(-3, 2), new Vector2(3, 2), new Vector2(0, 2));
 
@@ -192,6 +208,20 @@ namespace GDF.Tests
                 Assert.DoesNotContain(new Vector2(0, -4), route);
                 Assert.DoesNotContain(new Vector2(0, -3), route);
                 Assert.DoesNotContain(new Vector2(0, -1), route);
+
+                // A full build asked behind a queued part ends the work in progress; a part rebuilt after
+                // an obstacle of the full build has gone opens its cell again.
+                lock (typeof(PathFinder).GetField("lockObject_mapPartsToRecreate", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(finder))
+                {
+                    finder.RecreateMapPartAsync(new Vector2(0, 2), new Vector2(0, 2));
+                    finder.CreateMapAsync();
+                }
+                Wait(finder, -1);
+                Assert.DoesNotContain(new Vector2(0, 2), Cells(finder));
+                wall.Destroy();
+                Harness.Step();
+                finder.RecreateMapPart(new Vector2(0, 2), new Vector2(0, 2));
+                Assert.Contains(new Vector2(0, 2), finder.CreateRoute(new Vector2(-3, 2), new Vector2(3, 2)));
             }
             finally
             {

@@ -229,17 +229,23 @@ namespace GDF
         }
 
         /// <summary>
-        /// Runs on the calling thread and touches nodes without a lock.
+        /// Runs on the calling thread and touches nodes without a lock. Walks the grid as createMap
+        /// does, so a cell that was blocked at the full build, and so has no node, gets one here.
         /// </summary>
         public void RecreateMapPart(Vector2 topleft, Vector2 bottomright)
         {
             recreatingMapPart = true;
-            foreach (Vector2 position in nodes.Keys)
+            for (float x = aa.X; x < bb.X; x += spaceBetweenNodes)
             {
-                if (position.X >= topleft.X && position.Y >= topleft.Y &&
-                    position.X <= bottomright.X && position.Y <= bottomright.Y)
+                for (float y = aa.Y; y < bb.Y; y += spaceBetweenNodes)
                 {
-                    nodes[position].Blocked = !positionFree(position);
+                    Vector2 position = new Urho.Vector2(x, y) + offset;
+                    if (position.X >= topleft.X && position.Y >= topleft.Y &&
+                        position.X <= bottomright.X && position.Y <= bottomright.Y)
+                    {
+                        if (!nodes.ContainsKey(position)) nodes.Add(position, new Node(position));
+                        nodes[position].Blocked = !positionFree(position);
+                    }
                 }
             }
 
@@ -253,12 +259,16 @@ namespace GDF
                     nodes[position].MapNeighbours(nodes, spaceBetweenNodes);
                 }
             }
-            recreatingMapPart = false;
+            // Stays true while other parts wait in the queue.
+            lock (lockObject_mapPartsToRecreate)
+            {
+                recreatingMapPart = mapPartsToRecreate.Count > 0;
+            }
         }
 
         /// <summary>
-        /// Only free positions get a node, so a blocked cell is simply absent from nodes;
-        /// MapNeighbours and the corner check depend on that absence.
+        /// Only free positions get a node, so a blocked cell is absent from nodes until a partial
+        /// rebuild gives it one; MapNeighbours and the corner check treat both alike.
         /// </summary>
         private void createMap()
         {
@@ -361,8 +371,7 @@ namespace GDF
         //threadsafe
         public int CreateRouteAsync(Vector2 start, Vector2 destination, List<Vector2> pointsToAvoidAdditionally = null)
         {
-            int id = routeCounter;
-            routeCounter++;
+            int id = Interlocked.Increment(ref routeCounter) - 1;
             lock(lockObject_routesToCreate)
             {
                 List<Vector2>[] content = new List<Vector2>[]
@@ -462,6 +471,7 @@ namespace GDF
                     lock (lockObject_mapPartsToRecreate)
                     {
                         mapPartsToRecreate.Clear();
+                        recreatingMapPart = false;
                     }
                 }
 
@@ -513,7 +523,8 @@ namespace GDF
         
         /// <summary>
         /// Throws when no map has been completed. Returns null when the destination is more than
-        /// half a spacing from its nearest node, or when both searches do not succeed in time.
+        /// half a spacing from its nearest node, when both searches do not succeed in time, or
+        /// when the final scan along their paths fails.
         /// </summary>
         public List<Vector2> CreateRoute(Vector2 start, Vector2 destination, List<Vector2> avoidPositionsOnce = null)
         {
@@ -673,6 +684,10 @@ namespace GDF
             // maximum score.
             startNode.Score = 0;
             routeWay = scan(startNode, endNode, float.MaxValue, out bool success, true);
+            if (!success)
+            {
+                return null;
+            }
 
             foreach (Node node in routeWay)
             {
