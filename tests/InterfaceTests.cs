@@ -243,6 +243,12 @@ namespace GDF.Tests
             Assert.Equal(0.5f, fixedSound.Volume, 4);
             Harness.Step(3);
             Assert.Equal(1f, fixedSound.Volume, 4);
+
+            // A loop that follows a source fades out to silence, also at the listener.
+            near.Position = Vector3.Zero;
+            Sounds.FadeOutSoundLoop("nearest", 2);
+            Harness.Step(3);
+            Assert.Equal(0f, nearest.Volume, 4);
         }
 
         static T Ctl<T>(Control form, string name) where T : Control

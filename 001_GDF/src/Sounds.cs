@@ -186,7 +186,7 @@ namespace GDF
             private Type nearestPlayerType;
             float maxDistance;
 
-            public bool IsFading => fading == 0;
+            public bool IsFading => fading != 0;
             public float BaseVolume = 0.5f;
 
             int fading = 0;
@@ -232,9 +232,9 @@ namespace GDF
                 }
                 else
                 {
-                    // At distance 0 with BaseVolume 0.5 this gives 1; at maxDistance or farther it
-                    // gives BaseVolume - 0.5.
-                    Sound.Volume = BaseVolume-0.5f + (Math.Max(0, maxDistance - distance) / maxDistance);
+                    // At distance 0 with BaseVolume 0.5 this gives 1; at maxDistance or farther, or
+                    // with BaseVolume 0, it gives 0.
+                    Sound.Volume = BaseVolume * 2 * (Math.Max(0, maxDistance - distance) / maxDistance);
                 }
             }
 
