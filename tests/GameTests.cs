@@ -175,8 +175,8 @@ namespace GDF.Tests
 
         /// <summary>
         /// J3: each tower kind charges its price; an upgrade tower upgrades towers in range, built
-        /// before or after it; a laser hits at once; a bomb explodes with a fifth of its damage;
-        /// a money tower raises the kill reward.
+        /// before or after it; a laser hits at once; a bomb explodes with a fifth of its damage,
+        /// and on a tank after one hit; a money tower raises the kill reward.
         /// </summary>
         [Fact]
         public void TowerKindsDoTheirWork()
@@ -219,6 +219,12 @@ namespace GDF.Tests
             Assert.True(exploded);
             Assert.Equal(25, room.Lives);
             Assert.Equal(5000 - 1260 + 2 * 11, room.Money);
+
+            // A bomb falling onto a tank, above the road, hits it once and bursts.
+            instance_enemy tank = (instance_enemy)room.InstanceCreate(-5, 0.5f, 14, typeof(instance_enemy));
+            bomb = (instance_bomb)room.InstanceCreate(-5, 1.3f, 14, typeof(instance_bomb));
+            Harness.Step();
+            Assert.Equal(new object[] { 50f, true }, new object[] { tank.Health, bomb.IsDestroyed });
         }
 
         /// <summary>

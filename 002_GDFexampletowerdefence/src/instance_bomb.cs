@@ -3,8 +3,8 @@ using GDF;
 namespace GDF_example_towerdefence
 {
     /// <summary>
-    /// Projectile from the bomb tower that falls under gravity and bursts on the road or after 1000
-    /// frames.
+    /// Projectile from the bomb tower that falls under gravity and bursts on an enemy, on the road
+    /// or after 1000 frames.
     /// </summary>
     public class instance_bomb : Instance
     {
@@ -27,11 +27,13 @@ namespace GDF_example_towerdefence
             {
                 Destroy(true);
             }
-            // Only the first enemy hit takes direct damage; others are hit by the explosion only.
+            // Only the first enemy hit takes direct damage, once: the bomb bursts on the hit, and
+            // others are hit by the explosion only.
             Instance[] instances = DetectCollisions(typeof(instance_enemy));
             if (instances.Length != 0)
             {
                 (instances[0] as instance_enemy).Health -= Damage;
+                Destroy(true);
             }
 
             framesAlive--;

@@ -45,9 +45,10 @@ namespace GDF_example_towerdefence
                     else
                     {
                         // No road ahead, left or right means the end of the road: removed without
-                        // the kill effect and a life is lost.
+                        // the kill effect and a life is lost, and no kill is paid.
                         Destroy(false);
                         Game.CurrentRoom.Lives--;
+                        return;
                     }
                 }
 
