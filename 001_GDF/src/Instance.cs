@@ -152,7 +152,7 @@ namespace GDF
         {
             this.id = id;
 
-            gdf_Node_Mesh = Game.gdf_Window.gdf_RootNode.CreateChild(Id, CreateMode.Local, false);
+            gdf_Node_Mesh = Game.gdf_Window.gdf_RootNode.CreateChild(Id.ToString(), CreateMode.Local, 0, false);
             gdf_Node_Collider = Game.gdf_Window.gdf_RootNode.CreateChild("collider" + Id, CreateMode.Local, 0, false);
             gdf_Node_Light = Game.gdf_Window.gdf_RootNode.CreateChild("light" + Id, CreateMode.Local, 0, false);
         }
@@ -405,9 +405,8 @@ namespace GDF
             {
                 foreach (var pair in Game.CurrentRoom.DetectRaycastIntersections(Position, direction, type, this, maxDistance, includeChildren))
                 {
-                    // Dictionary.Add throws if the same instance is hit under two of the listed
-                    // types.
-                    result.Add(pair.Key, pair.Value);
+                    // An instance hit under two of the listed types is kept once.
+                    result[pair.Key] = pair.Value;
                 }
             }
             return result;

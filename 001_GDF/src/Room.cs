@@ -286,7 +286,7 @@ namespace GDF
                 }
                 foreach (Instance i in gdf_newlyCreatedInstances)
                 {
-                    i.Update();
+                    if (Array.IndexOf(instanceArray, i) < 0) i.Update();
                 }
                 gdf_newlyCreatedInstances.Clear();
             }
@@ -335,12 +335,12 @@ namespace GDF
                     i.Update();
                 }
             }
-            // Instances registered since the last pass are updated here, so one created after the
-            // copy above was taken still gets an Update this frame. Clearing the list limits this
-            // to the frame of creation.
+            // Instances registered since the last pass and not in the copy above are updated here,
+            // so one created after the copy was taken still gets an Update this frame, and one in
+            // the copy only once. Clearing the list limits this to the frame of creation.
             foreach (Instance i in gdf_newlyCreatedInstances)
             {
-                i.Update();
+                if (Array.IndexOf(instanceArray, i) < 0) i.Update();
             }
             gdf_newlyCreatedInstances.Clear();
         }
@@ -1199,7 +1199,7 @@ namespace GDF
 
             Dictionary<Color, List<Instance>> createdInstances = new Dictionary<Color, List<Instance>>();
 
-            Bitmap image = new Bitmap("Data/Images/maps/" + filename);
+            using Bitmap image = new Bitmap("Data/Images/maps/" + filename);
             // size covers the whole image times pixelMultiplier, whether or not any pixel matched.
             size = new IntVector2(image.Width * pixelMultiplier, image.Height * pixelMultiplier);
 

@@ -114,12 +114,6 @@ namespace Urho
             return child;
         }
 
-        /// <summary>Creates an unnamed child node with the given id.</summary>
-        public Node CreateChild(uint id, CreateMode mode, bool temporary)
-        {
-            return CreateChild("", mode, id, temporary);
-        }
-
         /// <summary>Creates a component of type T on this node.</summary>
         public T CreateComponent<T>() where T : Component, new()
         {
