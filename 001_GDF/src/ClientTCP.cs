@@ -176,7 +176,7 @@ namespace GDF
 
         public override void Close()
         {
-            if(tcpClient != null && tcpClient.Connected)
+            if(tcpClient != null)
             {
                 tcpClient.Close();
             }
@@ -260,7 +260,8 @@ namespace GDF
                     {
                         if(message.Length > 8)
                         {
-                            processMessage(message);
+                            // A message that fails is dropped; the loop goes on with the next one.
+                            try { processMessage(message); } catch { }
                         }
                         else
                         {

@@ -100,7 +100,9 @@ namespace GDF
                                             }
                                             else
                                             {
-                                                BroadcastAddress += "255.";
+                                                // The host bits of the byte set: 255 for mask 0,
+                                                // address | 1 for mask 254.
+                                                BroadcastAddress += (adress[b] | (255 - subnet[b])) + ".";
                                             }
                                         }
                                         // Strips the trailing dot. With a mask whose first byte is

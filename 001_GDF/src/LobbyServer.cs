@@ -82,7 +82,7 @@ namespace GDF
         /// <param name="data"></param>
         public LobbyServer(string data)
         {
-            string[] splitData = data.Split(new string[] { "|||" }, StringSplitOptions.RemoveEmptyEntries);
+            string[] splitData = data.Split(new string[] { "|||" }, StringSplitOptions.None);
             this.ipAddress = splitData[0];
             this.port = int.Parse(splitData[1]);
             this.name = splitData[2];

@@ -760,7 +760,7 @@ namespace GDF
             request.UserAgent = "GDF";
             request.Method = "GET";
             request.Accept = "text/html";
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            using HttpWebResponse response = (HttpWebResponse)request.GetResponse();
             var s = new StreamReader(response.GetResponseStream());
             string results = "";
             while (!s.EndOfStream)

@@ -70,17 +70,18 @@ namespace GDF
         #region Constructors
         protected RoomMultiplay()
         {
+            // Checked first, since the byte id wraps past 255.
+            if (GetType().Assembly.GetTypes().Length >= 255)
+            {
+                throw new Exception("Multiplayer ondersteunt niet meer dan 255 verschillende Assembly Types");
+            }
+
             byte id = 0;
             gdf_AssemblyTypes.Clear();
             foreach (Type type in GetType().Assembly.GetTypes())
             {
                 gdf_AssemblyTypes.Add(id, type);
                 id++;
-            }
-
-            if (GetType().Assembly.GetTypes().Length >= 255)
-            {
-                throw new Exception("Multiplayer ondersteunt niet meer dan 255 verschillende Assembly Types");
             }
         }
         #endregion

@@ -321,6 +321,8 @@ namespace GDF
             try
             {
                 tcpListener = new TcpListener(port);
+                // Start is where a port in use fails.
+                tcpListener.Start();
             }
             catch
             {
@@ -328,7 +330,6 @@ namespace GDF
             }
 
 
-            tcpListener.Start();
             acceptTcpClientsTask = new Task(acceptTcpClients, TaskCreationOptions.LongRunning);
             acceptTcpClientsTask.Start();
 
@@ -444,10 +445,6 @@ namespace GDF
             
             Console.Write("Registreren naar lobby server. Servernaam: " + serverName + ", GameKey: " + gameKey+ "...");
 
-            // The name is stored before the request is sent, so it is already set if the request
-            // throws.
-            lobbyServerName = serverName;
-
             string address = "http://lobby.example/gdf/tcpLobby/addServer.php";
 
             address += "?Poort=" + Methods.Base64Encode(this.Port.ToString());
@@ -461,8 +458,12 @@ namespace GDF
             req.Accept = "text/html";
             req.UserAgent = "GDF";
 
-            HttpWebResponse response = (HttpWebResponse)req.GetResponse();
+            using HttpWebResponse response = (HttpWebResponse)req.GetResponse();
             string responseData = new System.IO.StreamReader(response.GetResponseStream()).ReadToEnd();
+
+            // The name is stored once the lobby has answered, so a request that throws leaves
+            // nothing registered.
+            lobbyServerName = serverName;
 
             Console.WriteLine(responseData);
 
@@ -493,7 +494,7 @@ namespace GDF
 
             WebRequest req = WebRequest.Create(address);
 
-            HttpWebResponse response = (HttpWebResponse)req.GetResponse();
+            using HttpWebResponse response = (HttpWebResponse)req.GetResponse();
             string responseData = new System.IO.StreamReader(response.GetResponseStream()).ReadToEnd();
 
             if (responseData.Contains("ok"))
@@ -534,7 +535,7 @@ namespace GDF
                 req.UserAgent = "GDF";
 
                 try {
-                    HttpWebResponse response = (HttpWebResponse)req.GetResponse();
+                    using HttpWebResponse response = (HttpWebResponse)req.GetResponse();
                     string responseData = new System.IO.StreamReader(response.GetResponseStream()).ReadToEnd();
 
                     if (!responseData.Contains("ok"))
@@ -573,7 +574,7 @@ namespace GDF
                 req.Accept = "text/html";
                 req.UserAgent = "GDF";
 
-                HttpWebResponse response = (HttpWebResponse)req.GetResponse();
+                using HttpWebResponse response = (HttpWebResponse)req.GetResponse();
                 string responseData = new System.IO.StreamReader(response.GetResponseStream()).ReadToEnd();
 
                 string[] serverData = responseData.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);

@@ -105,12 +105,12 @@ namespace GDF
             int available = 0;
             try
             {
-                // Reads every pending datagram each call; Available is the size of the next queued
-                // data, so one buffer per packet.
+                // Reads every pending datagram each call. Available can count more than the next
+                // datagram, so the buffer is cut to the bytes one Receive returns.
                 while ((available = udpSocket.Available) > 0)
                 {
                     byte[] message = new byte[available];
-                    udpSocket.Receive(message);
+                    Array.Resize(ref message, udpSocket.Receive(message));
 
                     if (message.Length == 0) continue;
                     var networkId = message[0];
