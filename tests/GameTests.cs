@@ -11,8 +11,8 @@ using Xunit;
 namespace GDF.Tests
 {
     /// <summary>
-    /// J3 (play tower defence) through 002's room_main behind the version check, and J21 (the
-    /// version check itself).
+    /// Playing tower defence through 002's room_main behind the version check, and the version check
+    /// itself.
     /// </summary>
     public class GameTests
     {
@@ -84,7 +84,7 @@ namespace GDF.Tests
             return o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         }
 
-        /// <summary>J3: buy a laser tower, start wave 1 and let the tower kill both tanks.</summary>
+        /// <summary>Tower defence: buy a laser tower, start wave 1 and let the tower kill both tanks.</summary>
         [Fact]
         public void PlayOneWave()
         {
@@ -121,7 +121,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J3: tanks keep to the road and turn at its corners; one at the road's end costs a life;
+        /// Tower defence: tanks keep to the road and turn at its corners; one at the road's end costs a life;
         /// at 0 lives GAME OVER shows, play stops, the wave is saved as highscore (never lowered)
         /// and shown; F5 restarts the room.
         /// </summary>
@@ -174,7 +174,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J3: each tower kind charges its price; an upgrade tower upgrades towers in range, built
+        /// Tower defence: each tower kind charges its price; an upgrade tower upgrades towers in range, built
         /// before or after it; a laser hits at once; a bomb explodes with a fifth of its damage,
         /// and on a tank after one hit; a money tower raises the kill reward.
         /// </summary>
@@ -228,7 +228,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J3: an unaffordable button selects nothing, a right click drops the selection, a taken
+        /// Tower defence: an unaffordable button selects nothing, a right click drops the selection, a taken
         /// tile takes no second tower; wave n sends 2n tanks and "next wave" does nothing while a wave
         /// runs.
         /// </summary>
@@ -269,7 +269,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J21: the version check asks the version server, which is refused here, so every
+        /// The version check asks the version server, which is refused here, so every
         /// question throws, a registration key file included.
         /// </summary>
         [Fact]

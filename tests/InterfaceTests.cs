@@ -12,7 +12,7 @@ using Color = Urho.Color;
 
 namespace GDF.Tests
 {
-    /// <summary>J10 2D interface, J13 sounds, J14 settings and the configuration screen.</summary>
+    /// <summary>The 2D interface, sounds, settings and the configuration screen.</summary>
     public class InterfaceTests : IDisposable
     {
         const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
@@ -64,7 +64,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J10 and J13 as the tower defence program uses them: its UI is placed in pixels from UI
+        /// The 2D interface and sounds as the tower defence program uses them: its UI is placed in pixels from UI
         /// units, the "next wave" image reports the left button under the cursor, and the wave
         /// starts with its sound.
         /// </summary>
@@ -293,7 +293,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J14 as a program joins it: first run writes defaults, the screen opens with the
+        /// Settings as a program joins them: first run writes defaults, the screen opens with the
         /// display's resolutions, and what it saves is what LoadFromDatabase reads back.
         /// </summary>
         [Fact]

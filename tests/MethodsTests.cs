@@ -12,7 +12,7 @@ using Color = Urho.Color;
 
 namespace GDF.Tests
 {
-    /// <summary>J17 Excel cells and J18 the Methods helpers.</summary>
+    /// <summary>Excel cells and the Methods helpers.</summary>
     public class MethodsTests
     {
         const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
@@ -75,7 +75,7 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>J17 as a program joins it: a cell of an .xlsx in the running game's Data/ folder.</summary>
+        /// <summary>Excel cells as a program joins them: a cell of an .xlsx in the running game's Data/ folder.</summary>
         [Fact]
         public void ReadExcelCellReadsACellOfTheGamesDataFolder()
         {
@@ -97,7 +97,7 @@ namespace GDF.Tests
             Assert.Throws<FileNotFoundException>(() => Methods.ReadExcelCell("t4_missing.xlsx", 0, 0));
         }
 
-        /// <summary>J18 as a program joins it: a room's Step tweaks a vector with the keys and Return copies it.</summary>
+        /// <summary>The helpers as a program joins them: a room's Step tweaks a vector with the keys and Return copies it.</summary>
         [Fact]
         public void TestVectorFollowsTheKeysAndCopiesToTheClipboard()
         {

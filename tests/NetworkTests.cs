@@ -13,7 +13,7 @@ using Xunit;
 namespace GDF.Tests
 {
     /// <summary>
-    /// J16 online highscores; J19 RoomTCP and the lobby; J20 RoomUDP. The other player is the test
+    /// Online highscores, RoomTCP and the lobby, and RoomUDP. The other player is the test
     /// itself, speaking the protocol on loopback (TCP) or from 10.77.0.2 (UDP).
     /// </summary>
     public class NetworkTests
@@ -200,7 +200,7 @@ namespace GDF.Tests
             return room;
         }
 
-        /// <summary>J16 as a game uses it: scores stored online come back ordered and limited.</summary>
+        /// <summary>Online highscores as a game uses them: scores stored online come back ordered and limited.</summary>
         [Fact]
         public void OnlineHighscoresComeBackOrderedAndLimited()
         {
@@ -218,7 +218,7 @@ namespace GDF.Tests
             Assert.Equal(@"C:\Temp", Methods.HighscoreOnline_GetRecords(game, "2")[0].Spelernaam);
         }
 
-        /// <summary>J19 as a game uses it: a host starts, a player joins, and each one's instance appears on the other.</summary>
+        /// <summary>TCP multiplayer as a game uses it: a host starts, a player joins, and each one's instance appears on the other.</summary>
         [Fact]
         public void TcpPlayersSeeEachOthersInstances()
         {
@@ -250,7 +250,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J19: a player's request is answered; continual, update (at once, and once after the
+        /// TCP sync: a player's request is answered; continual, update (at once, and once after the
         /// interval) and destruction sync run both ways; messages go to all other players, to the
         /// room itself and to a remote master (incoming ones take the UDP test's path).
         /// </summary>
@@ -323,7 +323,7 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>J19: a full host refuses (the id still counted); a dropped player and one saying goodbye are reported.</summary>
+        /// <summary>TCP hosts: a full host refuses (the id still counted); a dropped player and one saying goodbye are reported.</summary>
         [Fact]
         public void TcpHostRefusesWhenFullAndReportsLeavers()
         {
@@ -360,7 +360,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J19: the host's lobby entry is read back refreshed and shown as a UI bar that is clicked,
+        /// The lobby: the host's lobby entry is read back refreshed and shown as a UI bar that is clicked,
         /// removed and shown again; closing leaves the lobby, and the room can host and register again.
         /// </summary>
         [Fact]
@@ -416,7 +416,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J19: after hosting once, a player joins a lobby entry: refused first, then given id 105;
+        /// The lobby: after hosting once, a player joins a lobby entry: refused first, then given id 105;
         /// it asks for the instances, instances cross both ways, and closing says goodbye.
         /// </summary>
         [Fact]
@@ -466,7 +466,7 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>J20: Auto derives the network settings from gdfnet's Ethernet interfaces (10.77.0.1/24, 10.77.0.2/24).</summary>
+        /// <summary>UDP settings: Auto derives the network settings from gdfnet's Ethernet interfaces (10.77.0.1/24, 10.77.0.2/24).</summary>
         [Fact]
         public void UdpSettingsComeFromEthernet()
         {
@@ -519,7 +519,7 @@ namespace GDF.Tests
             Game.Settings.UDP.Port = (int)udpSettings[2];
         }
 
-        /// <summary>J20 as a game uses it: a request is answered, instances (also of player 12 on 10.77.1.12), sync and messages cross by UDP, closing says goodbye.</summary>
+        /// <summary>UDP multiplayer as a game uses it: a request is answered, instances (also of player 12 on 10.77.1.12), sync and messages cross by UDP, closing says goodbye.</summary>
         [Fact]
         public void UdpPeersExchangeInstancesSyncAndMessages()
         {

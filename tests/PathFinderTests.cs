@@ -12,7 +12,7 @@ using Xunit;
 namespace GDF.Tests
 {
     /// <summary>
-    /// J15: a PathFinder over an 11 by 11 grid (-5..5, spacing 1) in the start template's room,
+    /// Path finding: a PathFinder over an 11 by 11 grid (-5..5, spacing 1) in the start template's room,
     /// whose instance_block at (0, 0.5, 0) covers cell (0, 0); walls are instance_boxes.
     /// </summary>
     public class PathFinderTests
@@ -53,7 +53,7 @@ namespace GDF.Tests
             }
         }
 
-        /// <summary>J15 as a game uses it: map and route in the background, around an avoided type; a route asked before the map waits for it, one asked during map requests does not end the worker; routes asked at once get their own ids.</summary>
+        /// <summary>Path finding as a game uses it: map and route in the background, around an avoided type; a route asked before the map waits for it, one asked during map requests does not end the worker; routes asked at once get their own ids.</summary>
         [Fact]
         public void RouteInBackgroundGoesAroundAvoidedType()
         {

@@ -9,7 +9,7 @@ namespace GDF.Tests
 {
     public class ProgramTests
     {
-        /// <summary>J2: the start template's room holds one textured block at (0, 0.5, 0).</summary>
+        /// <summary>The start template's room holds one textured block at (0, 0.5, 0).</summary>
         [Fact]
         public void StartTemplateRoomHasItsBlock()
         {
@@ -21,7 +21,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J1, J2: each program, started as the README says, prints its banner and stops at the
+        /// Each program, started as the README says, prints its banner and stops at the
         /// version check: the refused request ends it before the window and room start (the tower
         /// defence room would write Data/towerdefence.json).
         /// </summary>

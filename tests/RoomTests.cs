@@ -8,7 +8,7 @@ using Xunit;
 namespace GDF.Tests
 {
     /// <summary>
-    /// J4 room life cycle, J5 managing instances, J6 moving instances and J12 timers, run behind
+    /// The room life cycle, managing and moving instances, and timers, run behind
     /// the version check through the Harness.
     /// </summary>
     public class RoomTests
@@ -72,7 +72,7 @@ namespace GDF.Tests
             Assert.True((expected - actual).Length < 0.001f, "expected " + expected + ", got " + actual);
         }
 
-        /// <summary>J4 as a game joins it: gdf_Initialize sets up the hidden cursor, grid and timers, then runs Start.</summary>
+        /// <summary>The room life cycle as a game joins it: gdf_Initialize sets up the hidden cursor, grid and timers, then runs Start.</summary>
         [Fact]
         public void RoomStartsWithItsParts()
         {
@@ -95,7 +95,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J4: a frame removes destroyed instances, then runs the room's Step, the instance steps,
+        /// Room frames: a frame removes destroyed instances, then runs the room's Step, the instance steps,
         /// the grid resize, the timers and the end steps, in that order.
         /// </summary>
         [Fact]
@@ -115,7 +115,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J4: GotoRoom skips the rest of the frame's instances and switches at the next frame; the
+        /// Room switches: GotoRoom skips the rest of the frame's instances and switches at the next frame; the
         /// old room ends once and its instances go without OnDestroy.
         /// </summary>
         [Fact]
@@ -150,7 +150,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J5: instances are created by position, found by id, destroyed with OnDestroy once and
+        /// Instances: instances are created by position, found by id, destroyed with OnDestroy once and
         /// removed at the next frame; DontUpdate stops the steps but keeps the instance.
         /// </summary>
         [Fact]
@@ -178,7 +178,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J5: creating with a taken id replaces the instance there (without OnDestroy); the new
+        /// Instances: creating with a taken id replaces the instance there (without OnDestroy); the new
         /// one keeps the id and is stepped. A type that is no Instance throws.
         /// </summary>
         [Fact]
@@ -199,7 +199,7 @@ namespace GDF.Tests
             Assert.Contains(typeof(RoomTests).FullName, e.Message);
         }
 
-        /// <summary>J5: look-ups by type and subtypes, counts, exists, nearest (excluding itself) and furthest, destroy by type.</summary>
+        /// <summary>Instances: look-ups by type and subtypes, counts, exists, nearest (excluding itself) and furthest, destroy by type.</summary>
         [Fact]
         public void InstancesAreFoundByTypeAndDistance()
         {
@@ -227,7 +227,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J6: each frame gravity, speed, friction (clamped to 0..1), turning and facing apply to
+        /// Motion: each frame gravity, speed, friction (clamped to 0..1), turning and facing apply to
         /// the instances.
         /// </summary>
         [Fact]
@@ -261,7 +261,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J6: 2D direction and speed (a speed set when stopped keeps the last direction), speed
+        /// Motion: 2D direction and speed (a speed set when stopped keeps the last direction), speed
         /// along the facing direction, motion add, and the outside-room test.
         /// </summary>
         [Fact]
@@ -289,7 +289,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J6: avoid-collision moves and _2D_ScanForEmptyPosition fan out from the direction,
+        /// Motion: avoid-collision moves and _2D_ScanForEmptyPosition fan out from the direction,
         /// clockwise first, shortened by cos(angle), and stay put when every angle is blocked.
         /// </summary>
         [Fact]
@@ -313,7 +313,7 @@ namespace GDF.Tests
             Near(Vector3.Zero, Methods._2D_ScanForEmptyPosition(mover, 0, 2, avoid));
         }
 
-        /// <summary>J12: an interval of 2 fires on every third frame, a timeout of 1 once on the second.</summary>
+        /// <summary>Timers: an interval of 2 fires on every third frame, a timeout of 1 once on the second.</summary>
         [Fact]
         public void TimersFireOnTheirFrames()
         {
@@ -329,7 +329,7 @@ namespace GDF.Tests
         }
 
         /// <summary>
-        /// J12: Clear removes every handler and disables; a disabled timer counts no frames, and a
+        /// Timers: Clear removes every handler and disables; a disabled timer counts no frames, and a
         /// timeout set after a firing waits its full interval + 1 frames.
         /// </summary>
         [Fact]

@@ -11,7 +11,7 @@ using TD = GDF_example_towerdefence;
 
 namespace GDF.Tests
 {
-    /// <summary>J7 collisions and rays, J8 instance look, J9 camera and room light, J11 level from an image.</summary>
+    /// <summary>Collisions and rays, instance looks, camera and room light, and levels from an image.</summary>
     public class WorldTests
     {
         public class World : Room
@@ -71,7 +71,7 @@ namespace GDF.Tests
             written.Add(path);
         }
 
-        /// <summary>J7 as tower defence joins it: the cursor ray puts the placing cone on the ground tile under the cursor; over the road it hides.</summary>
+        /// <summary>Rays as tower defence joins them: the cursor ray puts the placing cone on the ground tile under the cursor; over the road it hides.</summary>
         [Fact]
         public void TowerDefenceCursorRayPicksGroundTile()
         {
@@ -89,7 +89,7 @@ namespace GDF.Tests
             Assert.Equal(Vector3.One * 1000, cone.Position);
         }
 
-        /// <summary>J7: box and sphere colliders against each other, against boxes and spheres of space, and points in instances.</summary>
+        /// <summary>Collisions: box and sphere colliders against each other, against boxes and spheres of space, and points in instances.</summary>
         [Fact]
         public void CollidersMeetAsBoxesAndSpheres()
         {
@@ -124,7 +124,7 @@ namespace GDF.Tests
             Assert.False(Methods.PointInInstance(corner.Position + new Vector3(0.4f, 0, 0.4f), corner));
         }
 
-        /// <summary>J7: rays from a position and from the cursor, nearest hit first; world points to 2D.</summary>
+        /// <summary>Rays: rays from a position and from the cursor, nearest hit first; world points to 2D.</summary>
         [Fact]
         public void RaysHitInOrderAndCursorMapsBothWays()
         {
@@ -171,7 +171,7 @@ namespace GDF.Tests
             Near(new Vector3(0, 0, -3.5f), slabHit);
         }
 
-        /// <summary>J8 as the start template joins it: the block's box model wears crate.jpg over its green colour.</summary>
+        /// <summary>Looks as the start template joins them: the block's box model wears crate.jpg over its green colour.</summary>
         [Fact]
         public void StartTemplateBlockWearsItsCrate()
         {
@@ -186,7 +186,7 @@ namespace GDF.Tests
             Assert.Equal(Enums.Shapes.Box, block.Collider.Shape);
         }
 
-        /// <summary>J8: shapes, mdl files, textures, colours, materials, techniques, material lists, collider preview and point light.</summary>
+        /// <summary>Looks: shapes, mdl files, textures, colours, materials, techniques, material lists, collider preview and point light.</summary>
         [Fact]
         public void InstanceLookReachesTheUrhoObjects()
         {
@@ -267,7 +267,7 @@ namespace GDF.Tests
             foreach (string file in written) File.Delete(file);
         }
 
-        /// <summary>J9 as tower defence joins it: the free camera stays where Start put it; the room light takes its settings.</summary>
+        /// <summary>Camera and light as tower defence joins them: the free camera stays where Start put it; the room light takes its settings.</summary>
         [Fact]
         public void TowerDefenceCameraAndLightStay()
         {
@@ -282,7 +282,7 @@ namespace GDF.Tests
             Assert.Equal(Color.FromByteFormat(153, 153, 153, 153), window.gdf_DirectionalLightNode.GetComponent<Zone>().AmbientColor);
         }
 
-        /// <summary>J9: first person, third person, look-at (also at a replaced target), flows and key-controlled cameras (free: the tower defence test).</summary>
+        /// <summary>Camera: first person, third person, look-at (also at a replaced target), flows and key-controlled cameras (free: the tower defence test).</summary>
         [Fact]
         public void CameraModesPlaceAndAimTheCamera()
         {
@@ -349,7 +349,7 @@ namespace GDF.Tests
             foreach (Key key in keys) Harness.Input.SetKeyDown(key, false);
         }
 
-        /// <summary>J9: the room light's colour, clamped brightness and ambient, shadow intensity, and the zone following the room size.</summary>
+        /// <summary>Light: the room light's colour, clamped brightness and ambient, shadow intensity, and the zone following the room size.</summary>
         [Fact]
         public void RoomLightClampsAndReachesLightAndZone()
         {
@@ -396,7 +396,7 @@ namespace GDF.Tests
             return path;
         }
 
-        /// <summary>J11 as a game joins it: a room's Start builds its level from an image map.</summary>
+        /// <summary>Levels from an image as a game joins them: a room's Start builds its level from an image map.</summary>
         [Fact]
         public void RoomBuildsLevelFromImageMap()
         {
@@ -409,7 +409,7 @@ namespace GDF.Tests
             File.Delete(map);
         }
 
-        /// <summary>J11: platformer maps stand in the X/Y plane; colours match with their alpha; a missing map throws before anything is made.</summary>
+        /// <summary>Levels from an image: platformer maps stand in the X/Y plane; colours match with their alpha; a missing map throws before anything is made.</summary>
         [Fact]
         public void ImageMapRules()
         {
