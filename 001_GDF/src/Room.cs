@@ -193,7 +193,7 @@ namespace GDF
             // UIWidth 32 at 16:9.
             cursor = new Image2d("mousecursor", null, 1000u);
             cursor.Visible = false;
-            cursor.Position = new Vector2((float)UIWidth / 2, (float)UIWidth * ((float)1 / Game.gdf_Window.AspectRatio) / 2);
+            cursor.Position = new Vector2(UIWidth / 2, UIWidth * (1 / Game.gdf_Window.AspectRatio) / 2);
             // The cursor image is set only when Data/Images/cursor.png exists; otherwise the
             // cursor keeps the null filename it was created with.
             if (System.IO.File.Exists("Data/Images/cursor.png"))
@@ -404,7 +404,7 @@ namespace GDF
             cursor.Position.X += Game.Input.MouseXchange;
             cursor.Position.Y += Game.Input.MouseYchange;
             cursor.Position.X = Math.Min(UIWidth, Math.Max(0, cursor.Position.X));
-            cursor.Position.Y = Math.Min((float)UIWidth * ((float)1 / Game.gdf_Window.AspectRatio), Math.Max(0, cursor.Position.Y));
+            cursor.Position.Y = Math.Min(UIWidth * (1 / Game.gdf_Window.AspectRatio), Math.Max(0, cursor.Position.Y));
 
             // Updated after clamping, so the drawn position always lies inside the UI area.
             cursor.gdf_Update();
