@@ -1046,7 +1046,7 @@ namespace GDF
         /// <returns>An Instance</returns>
         public Instance DetectNearestRaycastIntersection(Vector3 position, Vector3 direction, Type type, Instance exclude = null, float maxDistance = 10000f, bool includeChildren = true)
         {
-            return DetectNearestRaycastIntersection(position, direction, type, out Vector3 temp, exclude, maxDistance, includeChildren);
+            return DetectNearestRaycastIntersection(position, direction, type, out Vector3 intersection, exclude, maxDistance, includeChildren);
         }
 
         /// <summary>
