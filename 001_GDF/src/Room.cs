@@ -1267,18 +1267,18 @@ namespace GDF
         /// </summary>
         public Text2d Text2dCreate(string name, string text, float x, float y, float fontsize = 20f, bool alignCenter = false, Enums.Depth depth = Enums.Depth._7_Center)
         {
-            Text2d texture = new Text2d(name, text, (uint)depth);
-            texture.X = x;
-            texture.Y = y;
-            texture.SetFont(fontsize);
+            Text2d textElement = new Text2d(name, text, (uint)depth);
+            textElement.X = x;
+            textElement.Y = y;
+            textElement.SetFont(fontsize);
             if (alignCenter)
             {
-                texture.SetHorizontalAlignmentCenter();
+                textElement.SetHorizontalAlignmentCenter();
             }
-            texture.gdf_Update();
+            textElement.gdf_Update();
 
-            gdf_elements2D.Add(name, texture);
-            return texture;
+            gdf_elements2D.Add(name, textElement);
+            return textElement;
         }
 
         /// <summary>
@@ -1318,14 +1318,14 @@ namespace GDF
 
         public Slider2d Slider2dCreate(string name, string filenameBackground, string filenameSlider, float x, float y, float width, float height, Enums.Depth depth = Enums.Depth._7_Center)
         {
-            Slider2d button = new Slider2d(name, filenameBackground, filenameSlider, (uint)depth);
-            button.X = x;
-            button.Y = y;
-            button.Size = new Vector2(width, height);
-            button.gdf_Update();
+            Slider2d slider = new Slider2d(name, filenameBackground, filenameSlider, (uint)depth);
+            slider.X = x;
+            slider.Y = y;
+            slider.Size = new Vector2(width, height);
+            slider.gdf_Update();
 
-            gdf_elements2D.Add(name, button);
-            return button;
+            gdf_elements2D.Add(name, slider);
+            return slider;
         }
 
         /// <summary>
