@@ -110,7 +110,7 @@ namespace GDF
             Game.Title = "GDF";
 
             gdf_RootNode = new Scene(Context);
-            var octree = gdf_RootNode.CreateComponent<Octree>();
+            gdf_RootNode.CreateComponent<Octree>();
             gdf_RootNode.SetWorldDirection(Vector3.UnitY);
 
             gdf_DirectionalLightNode = gdf_RootNode.CreateChild();
