@@ -29,12 +29,11 @@ namespace GDF
         public bool IsDestroyed;
 
         /// <summary>
-        /// Vector3 is a struct, so a single component is changed through a copy that is then
-        /// written back.
+        /// The components of Position.
         /// </summary>
-        public float X { get { return Position.X; } set { Vector3 temp = Position; temp.X = value; Position = temp; } }
-        public float Y { get { return Position.Y; } set { Vector3 temp = Position; temp.Y = value; Position = temp; } }
-        public float Z { get { return Position.Z; } set { Vector3 temp = Position; temp.Z = value; Position = temp; } }
+        public float X { get { return Position.X; } set { Position.X = value; } }
+        public float Y { get { return Position.Y; } set { Position.Y = value; } }
+        public float Z { get { return Position.Z; } set { Position.Z = value; } }
 
 
         /// <summary>
