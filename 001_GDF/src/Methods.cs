@@ -445,8 +445,7 @@ namespace GDF
             var df = Urho.MathHelper.DegreesToRadians(from);
             var dt = Urho.MathHelper.DegreesToRadians(to);
             var delta = Math.Atan2(Math.Sin(dt - df), Math.Cos(dt - df));
-            var delta2 = Urho.MathHelper.RadiansToDegrees(delta);
-            return (float)delta2;
+            return (float)Urho.MathHelper.RadiansToDegrees(delta);
         }
 
         /// <returns>Returns the delta between 2 rotations</returns>
