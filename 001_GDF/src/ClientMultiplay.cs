@@ -17,9 +17,9 @@ namespace GDF
             get => active;
             set
             {
-                bool stateChanged = active;
+                bool wasActive = active;
                 active = value;
-                if(stateChanged && !value) // als de client niet meer actief is; meld dit bij de room
+                if(wasActive && !value) // als de client niet meer actief is; meld dit bij de room
                 {
                     Game.CurrentRoomMultiplay.gdf_ReportDeactivatedClient(this);
                 }
