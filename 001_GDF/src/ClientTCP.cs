@@ -346,12 +346,12 @@ namespace GDF
         private void processMessage(byte[] message)
         {
             NetworkMessageReader networkMessageReader = new NetworkMessageReader(message);
-            byte toNetworkId = networkMessageReader.PopByte();
-            byte fromNetworkId = networkMessageReader.PopByte();
+            byte senderNetworkId = networkMessageReader.PopByte();
+            byte messageType = networkMessageReader.PopByte();
 
             if(isServerSided)
             {
-                if(fromNetworkId == (byte)Enums.NetworkMessageType.DirectMessageToServer)
+                if(messageType == (byte)Enums.NetworkMessageType.DirectMessageToServer)
                 {
                     byte clientNetworkId = networkMessageReader.PopByte();
 
@@ -365,14 +365,14 @@ namespace GDF
                 }
             }
 
-            if(fromNetworkId == (byte)Enums.NetworkMessageType.NetworkId)
+            if(messageType == (byte)Enums.NetworkMessageType.NetworkId)
             {
                 networkId = networkMessageReader.PopByte();
             }
-            else if(fromNetworkId == (byte)Enums.NetworkMessageType.SynchronisedFieldValue)
+            else if(messageType == (byte)Enums.NetworkMessageType.SynchronisedFieldValue)
             {
             }
-            else if(fromNetworkId == (byte)Enums.NetworkMessageType.LobbyFull)
+            else if(messageType == (byte)Enums.NetworkMessageType.LobbyFull)
             {
                 connectionRefused = true;
                 Close();
