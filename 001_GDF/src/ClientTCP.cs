@@ -224,7 +224,7 @@ namespace GDF
                 {
                     try
                     {
-                        if(m[1] == 30)
+                        if(m[1] == (byte)Enums.NetworkMessageType.NetworkId)
                         {
                             Methods.WriteConsoleMessage("NetworkId " + m[2] + " verstuurd", ConsoleColor.Green, true);
                         }
