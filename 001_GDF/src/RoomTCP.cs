@@ -133,7 +133,7 @@ namespace GDF
                         //verwijder de client
                         NetworkMessageBuilder msg = new NetworkMessageBuilder();
                         msg.AddByte(c.NetworkId);
-                        msg.AddByte(22);
+                        msg.AddByte((byte)Enums.NetworkClientMessageType.UserDisconnected);
                         gdf_BroadcastMessage(msg.CreateMessage());
                     }
                 }
@@ -278,7 +278,7 @@ namespace GDF
                         // Sent with sender byte 100 and carrying the new id as the third byte, so
                         // the joining client learns its own network id.
                         msg.AddByte(100);
-                        msg.AddByte(30);
+                        msg.AddByte((byte)Enums.NetworkMessageType.NetworkId);
                         msg.AddByte(client.NetworkId);
                         client.SendMessage(msg.CreateMessage());
 
@@ -289,7 +289,7 @@ namespace GDF
                     {
                         NetworkMessageBuilder msg = new NetworkMessageBuilder();
                         msg.AddByte(100);
-                        msg.AddByte(32);
+                        msg.AddByte((byte)Enums.NetworkMessageType.LobbyFull);
                         client.SendMessage(msg.CreateMessage());
                         // The short pause gives the refusal message time to go out before the
                         // socket is closed.
