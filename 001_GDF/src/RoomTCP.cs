@@ -154,24 +154,24 @@ namespace GDF
                 if (toNetworkId == 0)
                 {
                     List<ClientMultiplay> clients = this.GetActiveNetworkClients;
-                    foreach (ClientMultiplay localClient in clients)
+                    foreach (ClientMultiplay client in clients)
                     {
-                        if (!localClient.Active)
+                        if (!client.Active)
                         {                            
                             continue;
                         }                        
                         //de client is de oorspronkelijke verzender, dus het bericht wordt niet gestuurd
-                        if (localClient.NetworkId == networkId)
+                        if (client.NetworkId == networkId)
                         {                            
                             continue;
                         }
                         //de client is deze host zelf, dus het bericht wordt niet gestuurd
-                        if (localClient.NetworkId == LocalNetworkId)
+                        if (client.NetworkId == LocalNetworkId)
                         {                            
                             continue;
                         }
                         //stuur het bericht naar de client
-                        localClient.SendMessage(message);
+                        client.SendMessage(message);
                     }
                 }
 
