@@ -191,7 +191,7 @@ namespace GDF
 
             if (messageType == Enums.NetworkMessageType.Update)
             {
-                messageCreator.AddByte(13);
+                messageCreator.AddByte((byte)Enums.NetworkMessageType.Update);
                 messageCreator.AddByte(AssemblyTypeId);
                 messageCreator.AddUint(Instance.Id);
 
@@ -199,7 +199,7 @@ namespace GDF
             }
             else if (messageType == Enums.NetworkMessageType.Continually)
             {
-                messageCreator.AddByte(9);
+                messageCreator.AddByte((byte)Enums.NetworkMessageType.Continually);
                 messageCreator.AddByte(AssemblyTypeId);
                 messageCreator.AddUint(Instance.Id);
 
@@ -207,7 +207,7 @@ namespace GDF
             }
             else if (messageType == Enums.NetworkMessageType.Creation)
             {
-                messageCreator.AddByte(10);
+                messageCreator.AddByte((byte)Enums.NetworkMessageType.Creation);
                 messageCreator.AddByte(AssemblyTypeId);
                 messageCreator.AddUint(Instance.Id);
                 messageCreator.AddFloat(Instance.X);
@@ -219,7 +219,7 @@ namespace GDF
             }
             else if (messageType == Enums.NetworkMessageType.Destruction)
             {
-                messageCreator.AddByte(11);
+                messageCreator.AddByte((byte)Enums.NetworkMessageType.Destruction);
                 messageCreator.AddByte(AssemblyTypeId);
                 messageCreator.AddUint(Instance.Id);
 
@@ -244,12 +244,12 @@ namespace GDF
             byte messageType = messageReader.PopByte();  // bepaal wat het berichttype is
             messageReader.SkipBytes(5);                     // assemblyTypeId en networkId in uint
 
-            if (messageType == 9)
+            if (messageType == (byte)Enums.NetworkMessageType.Continually)
             {
                 processMessageSyncFields(messageReader, syncVars_continually, buffer);
                 Instance.NetworkValuesReceived(Enums.NetworkMessageType.Continually, buffer);
             }
-            else if (messageType == 10)
+            else if (messageType == (byte)Enums.NetworkMessageType.Creation)
             {
                 // negeer extra informatie
                 messageReader.SkipBytes(12);
@@ -259,7 +259,7 @@ namespace GDF
                 Instance.NetworkValuesReceived(Enums.NetworkMessageType.Creation, buffer);
                 Instance.NetworkValuesReceived(Enums.NetworkMessageType.Continually, buffer);
             }
-            else if (messageType == 11)
+            else if (messageType == (byte)Enums.NetworkMessageType.Destruction)
             {
                 processMessageSyncFields(messageReader, syncVars_continually, buffer);
                 processMessageSyncFields(messageReader, syncVars_destruction, buffer);
@@ -267,7 +267,7 @@ namespace GDF
                 Instance.NetworkValuesReceived(Enums.NetworkMessageType.Destruction, buffer);
                 Instance.Destroy(true);
             }
-            else if (messageType == 13)
+            else if (messageType == (byte)Enums.NetworkMessageType.Update)
             {
                 processMessageSyncFields(messageReader, syncVars_update, buffer);
                 Instance.NetworkValuesReceived(Enums.NetworkMessageType.Update, buffer);
