@@ -99,18 +99,18 @@ namespace GDF
         /// </summary>
         public NetworkInstance(byte[] message)
         {
-            byte slaveValue = message[2];
-            Type instanceType = Game.CurrentRoomMultiplay.GetAssemblyType(slaveValue);
+            byte assemblyTypeId = message[2];
+            Type instanceType = Game.CurrentRoomMultiplay.GetAssemblyType(assemblyTypeId);
 
-            uint newNetworkId = Methods.ToUint(message[3], message[4], message[5], message[6]);
+            uint instanceId = Methods.ToUint(message[3], message[4], message[5], message[6]);
             float instanceX = Methods.ToFloat(message[7], message[8], message[9], message[10]);
             float instanceY = Methods.ToFloat(message[11], message[12], message[13], message[14]);
             float instanceZ = Methods.ToFloat(message[15], message[16], message[17], message[18]);
 
-            Instance = (InstanceMultiplay)Game.CurrentRoom.InstanceCreate(newNetworkId, new Urho.Vector3(instanceX, instanceY, instanceZ), instanceType);
+            Instance = (InstanceMultiplay)Game.CurrentRoom.InstanceCreate(instanceId, new Urho.Vector3(instanceX, instanceY, instanceZ), instanceType);
 
             // als het NetworkId in het id-blok van LocalMultiplay ligt (NetworkId * 10000000), dan is het erin gemaakt door het lokale apparaat, dus is het object hier altijd een Master
-            if (newNetworkId / 10000000 == Game.CurrentRoomMultiplay.LocalNetworkId)
+            if (instanceId / 10000000 == Game.CurrentRoomMultiplay.LocalNetworkId)
             {
                 Instance.IsMaster = true;
                 ExistsOnNetwork = true; // dit object komt van deze client, dus bestaat op het netwerk
