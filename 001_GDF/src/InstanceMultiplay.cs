@@ -106,8 +106,8 @@ namespace GDF
                 // haal messages uit instantie (voor elke player)
                 if(Game.CurrentRoomMultiplay.GetNetworkInstance(Id) != null)
                 {
-                    var messageDict = Game.CurrentRoomMultiplay.GetNetworkInstance(Id).gdf_PopMessages();
-                    foreach(KeyValuePair<byte, object[]> entry in messageDict)
+                    var messages = Game.CurrentRoomMultiplay.GetNetworkInstance(Id).gdf_PopMessages();
+                    foreach(KeyValuePair<byte, object[]> entry in messages)
                     {
                         byte messageId = entry.Key;
                         object value = entry.Value[0];
