@@ -216,13 +216,13 @@ namespace GDF
             }
 
             // Master verzend nieuwe voorwerpen naar het netwerk
-            foreach (NetworkInstance instanceMultiplay in newNetworkInstances)
+            foreach (NetworkInstance networkInstance in newNetworkInstances)
             {
-                if (instanceMultiplay.Instance.IsMaster && !instanceMultiplay.ExistsOnNetwork)
+                if (networkInstance.Instance.IsMaster && !networkInstance.ExistsOnNetwork)
                 {
-                    byte[] message = instanceMultiplay.CreateSyncMessage(GDF.Enums.NetworkMessageType.Creation);
+                    byte[] message = networkInstance.CreateSyncMessage(GDF.Enums.NetworkMessageType.Creation);
                     gdf_BroadcastMessage(message);
-                    instanceMultiplay.ExistsOnNetwork = true;
+                    networkInstance.ExistsOnNetwork = true;
                 }
             }
             newNetworkInstances.Clear();
@@ -424,21 +424,21 @@ namespace GDF
             }
 
             // alle voorwerpen van deze master verzenden
-            foreach (NetworkInstance instanceMultiplay in networkInstances.Values)
+            foreach (NetworkInstance networkInstance in networkInstances.Values)
             {
-                if (instanceMultiplay.Instance.IsMaster)
+                if (networkInstance.Instance.IsMaster)
                 {
-                    gdf_BroadcastMessage(instanceMultiplay.CreateSyncMessage(GDF.Enums.NetworkMessageType.Creation));
+                    gdf_BroadcastMessage(networkInstance.CreateSyncMessage(GDF.Enums.NetworkMessageType.Creation));
                 }
                 else
                 {
                     // alle voorwerpen van deze client verzenden
-                    if (instanceMultiplay.MasterNetworkId == requestorNetworkId)
+                    if (networkInstance.MasterNetworkId == requestorNetworkId)
                     {
                         // bepaal het tweede networkid van het netwerk (om dubbel verzenden te voorkomen)
                         if (LocalNetworkId == networkId2)
                         {
-                            gdf_BroadcastMessage(instanceMultiplay.CreateSyncMessage(GDF.Enums.NetworkMessageType.Creation));
+                            gdf_BroadcastMessage(networkInstance.CreateSyncMessage(GDF.Enums.NetworkMessageType.Creation));
                         }
                     }
                 }
