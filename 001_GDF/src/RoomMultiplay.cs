@@ -400,18 +400,18 @@ namespace GDF
                 return;
 
             // bepaal het tweede NetworkId
-            byte networkId2 = 0;
+            byte secondNetworkId = 0;
             foreach (byte networkId in gdf_NetworkClients.Keys)
             {
                 if (networkId != requestorNetworkId)
                 {
-                    networkId2 = networkId;
+                    secondNetworkId = networkId;
                     break;
                 }
             }
 
             // stuur het counter
-            if (LocalNetworkId == networkId2 && gdf_NetworkClients.ContainsKey(requestorNetworkId)) // alleen vanaf één client om dubbel verzenden te voorkomen
+            if (LocalNetworkId == secondNetworkId && gdf_NetworkClients.ContainsKey(requestorNetworkId)) // alleen vanaf één client om dubbel verzenden te voorkomen
             {
                 NetworkMessageBuilder builder = new NetworkMessageBuilder();
 
@@ -436,7 +436,7 @@ namespace GDF
                     if (networkInstance.MasterNetworkId == requestorNetworkId)
                     {
                         // bepaal het tweede networkid van het netwerk (om dubbel verzenden te voorkomen)
-                        if (LocalNetworkId == networkId2)
+                        if (LocalNetworkId == secondNetworkId)
                         {
                             gdf_BroadcastMessage(networkInstance.CreateSyncMessage(GDF.Enums.NetworkMessageType.Creation));
                         }
