@@ -370,7 +370,6 @@ namespace GDF
                 return;
 
             // message-instance of message-sync
-            byte messageTemplate = message[2];
             uint messageInstanceId = Methods.ToUint(message[3], message[4], message[5], message[6]);
             if (networkInstances.ContainsKey(messageInstanceId))
             {
