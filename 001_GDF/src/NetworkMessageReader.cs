@@ -57,8 +57,7 @@ namespace GDF
         /// <returns></returns>
         public byte PopByte()
         {
-            byte value = popBytesFromBits(1)[0];
-            return value;
+            return popBytesFromBits(1)[0];
         }
 
         /// <summary>
