@@ -25,7 +25,7 @@ namespace GDF
                     string ip = Methods.LocalIPv4_ethernet;
                     if (ip != "")
                     {
-                        var ip_parts = ip.ToString().Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
+                        var ip_parts = ip.Split(new string[] { "." }, StringSplitOptions.RemoveEmptyEntries);
                         localBroadcastNetworkId = byte.Parse(ip_parts[3]);
 
                         localBroadcastNetworkIdConfigured = true;
