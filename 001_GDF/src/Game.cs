@@ -25,12 +25,12 @@ namespace GDF
 
         public static Room CurrentRoom { get { return currentRoom; } }
         /// <summary>
-        /// These casts go through object so the compiler allows them. They throw
-        /// InvalidCastException when the current room is not of the requested kind.
+        /// These casts throw InvalidCastException when the current room is not of the requested
+        /// kind.
         /// </summary>
-        public static RoomUDP CurrentRoomUDP { get { return (RoomUDP)(object)CurrentRoom; } }
-        public static RoomTCP CurrentRoomTCP { get { return (RoomTCP)(object)CurrentRoom; } }
-        public static RoomMultiplay CurrentRoomMultiplay { get { return (RoomMultiplay)(object)CurrentRoom; } }
+        public static RoomUDP CurrentRoomUDP { get { return (RoomUDP)CurrentRoom; } }
+        public static RoomTCP CurrentRoomTCP { get { return (RoomTCP)CurrentRoom; } }
+        public static RoomMultiplay CurrentRoomMultiplay { get { return (RoomMultiplay)CurrentRoom; } }
         public static string Title
         {
             get { return window.Graphics.WindowTitle; }
