@@ -69,8 +69,8 @@ namespace GDF.Forms
         public Configuration()
         {
             InitializeComponent();
-            // The first run writes and saves defaults. Each quality index 2 selects "Gemiddeld",
-            // the third of the five entries.
+            // The first run writes and saves defaults. Each quality default, Medium, is index 2 and
+            // selects "Gemiddeld", the third of the five entries.
             if (!database.ExistsOnHD())
             {
                 database.SetBool("lights", true);
@@ -82,9 +82,9 @@ namespace GDF.Forms
                 // string.
                 database.SetString("resolution", "1024 x 768");
 
-                database.SetInt("shadowquality", 2);
-                database.SetInt("antialiasing", 2);
-                database.SetInt("materialquality", 2);
+                database.SetInt("shadowquality", (int)Enums.Quality.Medium);
+                database.SetInt("antialiasing", (int)Enums.Quality.Medium);
+                database.SetInt("materialquality", (int)Enums.Quality.Medium);
                 database.Save();
             }
             else
