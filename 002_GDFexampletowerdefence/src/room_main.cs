@@ -181,7 +181,7 @@ namespace GDF_example_towerdefence
                 {
                     // The gap between spawns shrinks 3 frames per wave from 70, down to at least
                     // 2: wave 5 spawns every 55 frames.
-                    int requiredFrames = (int)Math.Max(2, 70 - (Level*3));
+                    int requiredFrames = Math.Max(2, 70 - (Level*3));
                     if (FrameCount % requiredFrames == 0)
                     {
                         // Spawned on the end tile of the road at (-5, 14); facing 180 makes it
