@@ -64,9 +64,9 @@ namespace GDF_example_towerdefence
                 Destroy(true);
                 // Kill reward is 2 plus one per income tower plus a wave bonus; at wave 4 with one
                 // income tower: 3 + (9 - 2) = 10.
-                int tmp = 2 + Game.CurrentRoom.InstanceCount(typeof(instance_moneytower));
+                int baseReward = 2 + Game.CurrentRoom.InstanceCount(typeof(instance_moneytower));
 
-                Game.CurrentRoom.Money += tmp + (int)Math.Max(0, 9 - Game.CurrentRoom.Level / 2.0f);
+                Game.CurrentRoom.Money += baseReward + (int)Math.Max(0, 9 - Game.CurrentRoom.Level / 2.0f);
             }
         }
 

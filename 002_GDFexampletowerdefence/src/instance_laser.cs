@@ -24,8 +24,8 @@ namespace GDF_example_towerdefence
         {
             // Float division is needed; integer division would give 0 on every frame but the
             // first.
-            byte val = (byte)(framesAlive / 10.0f * 255);
-            Model.SetMaterial(Enums.Material.ParallaxMat_specular, Urho.Color.FromByteFormat(val, 0, 0, 255));
+            byte brightness = (byte)(framesAlive / 10.0f * 255);
+            Model.SetMaterial(Enums.Material.ParallaxMat_specular, Urho.Color.FromByteFormat(brightness, 0, 0, 255));
             framesAlive--;
 
             if (framesAlive == 0)

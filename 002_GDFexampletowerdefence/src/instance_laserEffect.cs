@@ -24,8 +24,8 @@ namespace GDF_example_towerdefence
         {
             // Divides by 60 though it starts at 30, so brightness starts near half and falls to
             // zero over 30 frames.
-            byte val = (byte)(framesAlive / 60 * 255);
-            Model.SetMaterial(Enums.Material.RenderPass_postalpha, Urho.Color.FromByteFormat((byte)(val/2), (byte)(val/2), val, 255));
+            byte brightness = (byte)(framesAlive / 60 * 255);
+            Model.SetMaterial(Enums.Material.RenderPass_postalpha, Urho.Color.FromByteFormat((byte)(brightness/2), (byte)(brightness/2), brightness, 255));
             framesAlive--;
 
             // Exact comparison works because the count falls from a whole number by one each
