@@ -154,7 +154,7 @@ namespace GDF
             }
         }
 
-        private Vector2 aa, bb, offset;
+        private Vector2 minCorner, maxCorner, offset;
         private float yMin, yMax;
         private float spaceBetweenNodes;
         private Dictionary<Vector2, Node> nodes = new Dictionary<Vector2, Node>();
@@ -188,12 +188,12 @@ namespace GDF
 
         /// <summary>
         /// Starts the worker thread at once; it runs until Destroy is called. Nodes are laid out
-        /// from aa up to but excluding bb, shifted by offset.
+        /// from minCorner up to but excluding maxCorner, shifted by offset.
         /// </summary>
-        public PathFinder(Vector2 aa, Vector2 bb, Vector2 offset, float yMin, float yMax, float spaceBetweenNodes)
+        public PathFinder(Vector2 minCorner, Vector2 maxCorner, Vector2 offset, float yMin, float yMax, float spaceBetweenNodes)
         {
-            this.aa = aa;
-            this.bb = bb;
+            this.minCorner = minCorner;
+            this.maxCorner = maxCorner;
             this.offset = offset;
             this.yMin = yMin;
             this.yMax = yMax;
@@ -235,9 +235,9 @@ namespace GDF
         public void RecreateMapPart(Vector2 topleft, Vector2 bottomright)
         {
             recreatingMapPart = true;
-            for (float x = aa.X; x < bb.X; x += spaceBetweenNodes)
+            for (float x = minCorner.X; x < maxCorner.X; x += spaceBetweenNodes)
             {
-                for (float y = aa.Y; y < bb.Y; y += spaceBetweenNodes)
+                for (float y = minCorner.Y; y < maxCorner.Y; y += spaceBetweenNodes)
                 {
                     Vector2 position = new Urho.Vector2(x, y) + offset;
                     if (position.X >= topleft.X && position.Y >= topleft.Y &&
@@ -277,9 +277,9 @@ namespace GDF
             
             // Coordinates come from repeated float addition; nodes are looked up by exact Vector2,
             // so query positions must match these sums exactly to hit a node directly.
-            for (float x = aa.X; x < bb.X; x += spaceBetweenNodes)
+            for (float x = minCorner.X; x < maxCorner.X; x += spaceBetweenNodes)
             {
-                for (float y = aa.Y; y < bb.Y; y += spaceBetweenNodes)
+                for (float y = minCorner.Y; y < maxCorner.Y; y += spaceBetweenNodes)
                 {
                     Vector2 position = new Urho.Vector2(x, y) + offset;
                     if (positionFree(position))
