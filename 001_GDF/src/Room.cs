@@ -1214,12 +1214,11 @@ namespace GDF
                     Color colorKey = new Urho.Color((float)systemColor.R / 255, (float)systemColor.G / 255, (float)systemColor.B / 255, (float)systemColor.A / 255);
                     if (instancesToCreate.ContainsKey(colorKey))
                     {
-                        float block = pixelMultiplier;
                         // Pixels are centred on the origin, with the image's top row at +Z. For a
                         // 10x8 image with pixelMultiplier 2, pixel (0, 0) lands at (-10, 0, 8) and
                         // pixel (9, 7) at (8, 0, -6). Width / 2 and Height / 2 are integer
                         // divisions.
-                        Vector3 position = new Vector3(block * 0 + block * (x - (image.Width / 2)), 0, block * 0 + block * ((image.Height / 2) - y));
+                        Vector3 position = new Vector3(pixelMultiplier * (x - (image.Width / 2)), 0, pixelMultiplier * ((image.Height / 2) - y));
                         if(platformer)
                         {
                             // Platformer maps swap Y and Z, so the image stands in the X/Y plane
