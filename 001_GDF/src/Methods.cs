@@ -148,12 +148,10 @@ namespace GDF
 
         public static string GetDefaultMacAddress()
         {
-            string macAddresses = NetworkInterface.GetAllNetworkInterfaces()
+            return NetworkInterface.GetAllNetworkInterfaces()
             .Where(nic => nic.OperationalStatus == OperationalStatus.Up && nic.NetworkInterfaceType != NetworkInterfaceType.Loopback)
             .Select(nic => nic.GetPhysicalAddress().ToString())
             .FirstOrDefault();
-
-            return macAddresses;
         }
 
         public static Vector3 _2D_PositionAdd(Vector3 start, float direction, float length)
